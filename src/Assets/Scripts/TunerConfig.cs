@@ -1,0 +1,9 @@
+public class TunerConfig
+{
+    public int averagingSamples;
+
+    public TunerConfig()
+    {
+        averagingSamples = 10;
+    }
+}

@@ -1,0 +1,15 @@
+using UnityEngine;
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+#pragma warning disable CS0219, CS0168, CS0162, CS0067, CS0414	//Unused variable warnings
+
+namespace UnityEngine.UI.Extensions
+{
+	public enum AutoCompleteSearchType
+	{
+		ArraySort = 0,
+		Linq = 1
+	}
+}

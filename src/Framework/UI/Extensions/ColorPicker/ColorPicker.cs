@@ -1,0 +1,18 @@
+using UnityEngine.Events;
+using UnityEngine.EventSystems;
+
+#pragma warning disable CS0219, CS0168, CS0162, CS0067, CS0414	//Unused variable warnings
+
+namespace UnityEngine.UI.Extensions.ColorPicker
+{
+	public enum ColorValues
+	{
+		R,
+		G,
+		B,
+		A,
+		Hue,
+		Saturation,
+		Value
+	}
+}

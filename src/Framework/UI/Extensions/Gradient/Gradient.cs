@@ -1,0 +1,20 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+#pragma warning disable CS0219, CS0168, CS0162, CS0067, CS0414	//Unused variable warnings
+
+namespace UnityEngine.UI.Extensions {
+    public enum GradientDir
+    {
+        Vertical,
+        Horizontal,
+        DiagonalLeftToRight,
+        DiagonalRightToLeft
+    }
+
+    public enum GradientMode
+	{
+		Global,
+		Local
+	}
+}

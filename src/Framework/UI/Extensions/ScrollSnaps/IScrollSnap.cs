@@ -1,0 +1,14 @@
+using UnityEngine;
+
+#pragma warning disable CS0219, CS0168, CS0162, CS0067, CS0414	//Unused variable warnings
+
+namespace UnityEngine.UI.Extensions
+{
+    internal interface IScrollSnap
+    {
+        void ChangePage(int page);
+        void SetLerp(bool value);
+        int CurrentPage();
+        void StartScreenChange();
+    }
+}

@@ -1,0 +1,13 @@
+using UnityEngine;
+
+#pragma warning disable CS0219, CS0168, CS0162, CS0067, CS0414	//Unused variable warnings
+
+namespace UnityEngine.UI.Extensions
+{
+	public enum ResolutionMode
+	{
+		None,
+		PerSegment,
+		PerLine
+	}
+}

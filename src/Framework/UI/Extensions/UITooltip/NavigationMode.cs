@@ -1,0 +1,10 @@
+#pragma warning disable CS0219, CS0168, CS0162, CS0067, CS0414	//Unused variable warnings
+
+namespace UnityEngine.UI.Extensions
+{
+    public enum NavigationMode
+    {
+        Auto,
+        Manual
+    }
+}
