@@ -6,14 +6,14 @@
 	    public ushort minValue, maxValue;
 	    public string tab;
 
-	    public ECUVariableInfo(string _name, string _variableUnit, bool _variableIsBool, ushort _minValue, ushort _maxValue, string _tab = "Main")
+	    public ECUVariableInfo(string _name, string _variableUnit, bool _variableIsBool, int _minValue, int _maxValue, string _tab = "Main")
 	    {
 
 	        name = _name;
 	        variableUnit = _variableUnit;
 	        variableIsBool = _variableIsBool;
-	        minValue = _minValue;
-	        maxValue = _maxValue;
+	        minValue = (ushort)_minValue;
+	        maxValue = (ushort)_maxValue;
 	        tab = _tab;
 
 	    }

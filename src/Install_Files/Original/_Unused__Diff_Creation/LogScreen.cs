@@ -128,7 +128,7 @@ namespace GridUI
 		{
 			for (int i = 0; i < logViewers.Count; i++)
 			{
-				logViewers[i].UpdateLog(forceUpdate: true);
+				logViewers[i].UpdateLog(force: true);
 			}
 		}
 		
@@ -152,7 +152,7 @@ namespace GridUI
 
 			for (int i = 0; i < logViewers.Count; i++)
 			{
-				logViewers[i].UpdateLog(forceUpdate: true);
+				logViewers[i].UpdateLog(force: true);
 			}
 		}
 

@@ -29,7 +29,7 @@ namespace GridUI
             gameSave.Save(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json", editorSave);
 
 
-			UIController.instance.SetActive<HudScreen>((bool)this, true, 0);
+			UIController.instance.SetActive<HudScreen>((bool)this, true);
             UIController.instance.SetActive(this, false, false);
 
             GridFlags.userHasAccepted = true;

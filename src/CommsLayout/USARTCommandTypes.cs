@@ -1,4 +1,4 @@
-internal enum USARTCommand : byte {
+internal enum USARTCommandTypes : byte {
 	USARTCommand_SaveConfigToEEPROM = 0,
 	USARTCommand_SendLiveDataPacket = 1,
 	USARTCommand_SendConfigData = 2,
@@ -16,5 +16,12 @@ internal enum USARTCommand : byte {
 	USARTCommand_Android = 20,
 	USARTCommand_Security = 21,
 
-	USARTCommand_CRCFailure = 0xFF		//Response sent when CRC is incorrect
+	USARTCommand_CRCFailure = 0xFF,		//Response sent when CRC is incorrect
+
+	SetEEPROM = USARTCommand_SaveConfigToEEPROM,
+	GetData = USARTCommand_SendLiveDataPacket,
+	GetEEPROM = USARTCommand_SendConfigData,
+	SetRAM = USARTCommand_UpdateConfigData,
+	GetECUData = USARTCommand_SendECUData,
+	SecurityPacket = USARTCommand_Security
 }

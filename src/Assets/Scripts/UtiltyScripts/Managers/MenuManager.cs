@@ -1,0 +1,104 @@
+using System.Collections.Generic;
+using GridUI;
+using UnityEngine;
+using UnityEngine.UI;
+
+public class MenuManager : MonoBehaviour
+{
+    public static MenuManager instance;
+
+    private Menu menu;
+    private Toggle labelAllToggle;
+
+    public void Initialise()
+    {
+        instance = this;
+        menu = UIController.instance.Get<HudScreen>().tabMenu;
+        menu.Initialise();
+
+        menu.AddButton("Comms", () => UIController.instance.SetActive<CommsScreen>(true));
+        menu.AddButton("Variables", () => UIController.instance.SetActive<VariablesScreen>(true));
+        menu.AddButton("Summary", () => UIController.instance.SetActive<SummaryScreen>(true));
+        menu.AddButton("Fault Summary", () => UIController.instance.SetActive<FaultSummaryScreen>(true));
+        menu.AddButton("Scatter Graph", () => UIController.instance.SetActive<ScatterGraphScreen>(true));
+        menu.AddButton("Ortho View", () => UIController.instance.SetActive<OrthoViewScreen>(true));
+        menu.AddButton("About", () => UIController.instance.SetActive<AboutScreen>(true));
+        menu.AddButton("Log Screen", () => UIController.instance.SetActive<LogScreen>(true));
+        menu.AddButton("Load File", () => UIController.instance.SetActive<FileBrowserScreen>(true).SetState(true));
+        menu.AddButton("Save File", () => UIController.instance.SetActive<FileBrowserScreen>(true).SetState(false));
+        menu.AddButton("New Dial", () => DialManager.instance.AddDial().Init(0, true));
+        menu.AddButton("New Log Browser", () => LogManager.instance.AddLogBrowser().Init());
+        menu.AddToggle("Axis Mode", GridManager.instance.SetGridManipMode);
+        labelAllToggle = menu.AddToggle("Label All Points", isOn =>
+        {
+            if (isOn != GridFlags.labelAllPoints)
+                SetLabelAllPoints();
+        });
+        menu.AddToggle("Auto Select", isOn => GridFlags.autoSelectMode = isOn);
+        menu.AddButton("Security Key", () => UIController.instance.SetActive<InputScreen>(true).SetText("Security Key", "Enter the ECU security key", SetSecurityKey));
+        menu.AddButton("Quit", Quit);
+        menu.gridDropdown.onValueChanged.AddListener(GridManager.instance.SetGrid);
+
+        EditorSaveData editorSaveData = GameSave.Create().Load<EditorSaveData>(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json");
+        if (editorSaveData != null)
+        {
+            UIController.instance.SetWindowsFromData(editorSaveData.windowData);
+        }
+    }
+
+    void Update()
+    {
+        //one grid entry per loaded grid
+        List<GridData> grids = GridManager.instance.grids;
+        if (menu.gridDropdown.options.Count != grids.Count)
+        {
+            menu.gridDropdown.ClearOptions();
+            menu.gridDropdown.AddOptions(grids.ConvertAll(grid => grid.gridName));
+            menu.gridDropdown.SetValueWithoutNotify(0);
+        }
+    }
+
+    void SetSecurityKey(string key)
+    {
+        uint velrotroKey;
+        if (uint.TryParse(key, out velrotroKey))
+            VelroTroManager.instance.velrotroKey = velrotroKey;
+    }
+
+    public void SetLabelAllPoints()
+    {
+        GridFlags.labelAllPoints = !GridFlags.labelAllPoints;
+        GridManager.instance.LabelAllPoints(GridFlags.labelAllPoints);
+        labelAllToggle.SetIsOnWithoutNotify(GridFlags.labelAllPoints);
+
+        GameSave gameSave = GameSave.Create();
+        EditorSaveData editorSaveData = gameSave.Load<EditorSaveData>(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json");
+        editorSaveData.labelAllPoints = GridFlags.labelAllPoints;
+        gameSave.Save(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json", editorSaveData);
+    }
+
+    public void ClearActiveButtons()
+    {
+        menu.ClearActiveButtons();
+    }
+
+    public void Quit()
+    {
+        Application.Quit();
+    }
+
+    //The layout of windows, dials, log browsers and grid cameras, restored on the next start
+    void OnApplicationQuit()
+    {
+        GameSave gameSave = GameSave.Create();
+        EditorSaveData editorSaveData = gameSave.Load<EditorSaveData>(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json");
+        if (editorSaveData == null)
+            return;
+
+        editorSaveData.windowData = UIController.instance.GetWindowSaveData();
+        editorSaveData.dialData = DialManager.instance.GetDialSaveData();
+        editorSaveData.logData = LogManager.instance.GetLogBrowserSaveData();
+        editorSaveData.gridData = GridManager.instance.GetGridCameraSaveData();
+        gameSave.Save(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json", editorSaveData);
+    }
+}
