@@ -19,6 +19,7 @@ public sealed class Tuner : IDisposable
     {
         folder = Path.Combine(Path.GetTempPath(), "tuner-test-" + Guid.NewGuid().ToString("N"));
         Directory.CreateDirectory(Path.Combine(folder, "eeprom"));
+        Directory.CreateDirectory(Path.Combine(folder, ".config"));
         Environment.SetEnvironmentVariable("HOME", folder);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", null);
         Directory.SetCurrentDirectory(folder);
