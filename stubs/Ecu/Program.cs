@@ -464,7 +464,7 @@ public static class Program
         ConfigurationDataLayout_005 c = new ConfigurationDataLayout_005();
         c.codeVersion = firmware;
         c.codeTree = 0;
-        c.configDataLayoutVersion = 7;                          // ConfigurationDataLayout_005 is layout 7, whatever --layout says
+        c.configDataLayoutVersion = 7;                          // the layout of this struct, whatever --layout reports
         c.configDataConfigured = 1;
         c.uniqueID = 0x56540001;
 

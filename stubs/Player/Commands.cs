@@ -35,6 +35,17 @@ public static class Commands
             Input.Press(key);
             return string.Empty;
         }
+
+        //a path may hold spaces (tabMenu/Save File): the longest run of words that names an object is the path
+        string[] rest = words.Length > 1 ? line.Trim().Substring(words[0].Length).Trim().Split(' ', StringSplitOptions.RemoveEmptyEntries) : new string[0];
+        for (int n = rest.Length; n > 1; n--)
+        {
+            if (Find(string.Join(" ", rest, 0, n)) != null)
+            {
+                words = new[] { words[0], string.Join(" ", rest, 0, n), string.Join(" ", rest, n, rest.Length - n) };
+                break;
+            }
+        }
         if (command == "show")
             return Show(words.Length > 1 ? Find(words[1]) : null);
 
@@ -106,7 +117,7 @@ public static class Commands
         return string.Empty;
     }
 
-    //The object whose path is, or ends with, the given path; an active one first
+    //The object of the scene whose path is, or ends with, the given path; an active one first (assets are left out)
     public static GameObject Find(string path)
     {
         GameObject found = null;
@@ -133,7 +144,8 @@ public static class Commands
     {
         List<GameObject> all = new List<GameObject>();
         foreach (GameObject root in SceneManager.GetActiveScene().GetRootGameObjects())
-            AddTree(root.transform, all);
+            if (root.activeSelf)
+                AddTree(root.transform, all);
         return all;
     }
 

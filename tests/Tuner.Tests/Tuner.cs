@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Threading;
 using UnityEngine;
 using Xunit;
@@ -13,11 +15,24 @@ public sealed class Tuner : IDisposable
     public readonly string folder;
     public Main main;
     public string output = "";
+    public string ecuOutput = "";
+    public readonly string ecuEeprom;
     Process ecu;
+
+    //The program's static state as a new process has it: flags and the events that each start subscribes to
+    static readonly Dictionary<FieldInfo, object> staticState = new Dictionary<FieldInfo, object>();
+
+    static Tuner()
+    {
+        foreach (Type type in new[] { typeof(Glue), typeof(GridFlags), typeof(CameraController) })
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic))
+                staticState[field] = field.GetValue(null);
+    }
 
     public Tuner()
     {
         folder = Path.Combine(Path.GetTempPath(), "tuner-test-" + Guid.NewGuid().ToString("N"));
+        ecuEeprom = Path.Combine(folder, "ecu.eeprom");
         Directory.CreateDirectory(Path.Combine(folder, "eeprom"));
         Directory.CreateDirectory(Path.Combine(folder, ".config"));
         Environment.SetEnvironmentVariable("HOME", folder);
@@ -40,8 +55,8 @@ public sealed class Tuner : IDisposable
     public Main Start()
     {
         PlayerLoop.Reset();
-        foreach (Type type in new[] { typeof(Glue), typeof(GridFlags), typeof(CameraController) })
-            type.TypeInitializer.Invoke(null, null);
+        foreach (KeyValuePair<FieldInfo, object> field in staticState)
+            field.Key.SetValue(null, field.Value);
         PlayerLoop.onTextChanged += (text, value) => output += Commands.PathOf(text.transform) + ": " + value + "\n";
         main = TunerScene.Load();
         Frames(2);
@@ -86,15 +101,22 @@ public sealed class Tuner : IDisposable
         PlayerLoop.Quit();
     }
 
-    //Starts the ECU stand-in on the port stubs/with-ecu.sh made (the tests run under it)
+    //Starts the ECU stand-in on the port stubs/with-ecu.sh made (the tests run under it); what it prints is ecuOutput
     public void StartEcu(string options = "")
     {
-        string eeprom = Path.Combine(folder, "ecu.eeprom");
-        ecu = Process.Start(new ProcessStartInfo("dotnet", "\"" + Environment.GetEnvironmentVariable("ECU_DLL") + "\" \"" + Environment.GetEnvironmentVariable("ECU_TTY") + "\" --eeprom \"" + eeprom + "\" " + options)
+        ecu = new Process();
+        ecu.StartInfo = new ProcessStartInfo("dotnet", "\"" + Environment.GetEnvironmentVariable("ECU_DLL") + "\" \"" + Environment.GetEnvironmentVariable("ECU_TTY") + "\" --eeprom \"" + ecuEeprom + "\" " + options)
         {
-            RedirectStandardError = true,
             RedirectStandardOutput = true
-        });
+        };
+        ecu.OutputDataReceived += (sender, line) =>
+        {
+            lock (this)
+                ecuOutput += line.Data + "\n";
+        };
+        ecu.Start();
+        ecu.BeginOutputReadLine();
+        Assert.True(Until(() => ecuOutput.Contains("ECU: firmware"), 10), "the ECU did not start");
     }
 
     public void StopEcu()
@@ -106,10 +128,19 @@ public sealed class Tuner : IDisposable
         }
     }
 
+    //As the process would end: the ECU search threads that outlive the quit are waited for, so that none reads the
+    //next test's port
     public void Dispose()
     {
         Quit();
         StopEcu();
+        if (main != null)
+        {
+            List<Thread> searchThreads = (List<Thread>)typeof(VelroTroManager).GetField("searchThreads", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(main.velrotroManager);
+            if (searchThreads != null)
+                foreach (Thread thread in searchThreads)
+                    thread.Join(10000);
+        }
         PlayerLoop.Reset();
     }
 }
