@@ -544,8 +544,8 @@ public class VelroTroLiveDataManager
 						break;
 
 					case LiveDataTypes.DynoRollerPower:
-						float rollerSpeed = GetDataItemFromLiveDataType(LiveDataTypes.DynoRollerSpeed).liveDataValue;
-						float rollerTorque = GetDataItemFromLiveDataType(LiveDataTypes.DynoRollerTorque).liveDataValue;
+						float rollerSpeed = GetLatestDataItemFromLiveDataType(LiveDataTypes.DynoRollerSpeed);
+						float rollerTorque = GetLatestDataItemFromLiveDataType(LiveDataTypes.DynoRollerTorque);
 						float power_in_hp = ((rollerSpeed * rollerTorque) / 5252.0f);
 						stream.streamItems.Add(new VelroTroLiveDataStreamItem(power_in_hp, (int)power_in_hp, timestamp));
 						break;

@@ -32,7 +32,16 @@ public static class Program
         {
             string line;
             while (lines.TryDequeue(out line))
-                Console.Write(Commands.Run(line));
+            {
+                try
+                {
+                    Console.Write(Commands.Run(line));
+                }
+                catch (Exception e)
+                {
+                    Console.Error.WriteLine(e);     //as Unity's event system logs what an input's handler throws, and goes on
+                }
+            }
             return true;
         });
         return 0;

@@ -129,17 +129,19 @@ namespace UnityEngine
         private static HashSet<int> queuedButtons = new HashSet<int>();
         private static HashSet<int> buttonsDown = new HashSet<int>();
         private static HashSet<int> buttonsUp = new HashSet<int>();
+        private static HashSet<int> heldButtons = new HashSet<int>();      // the host holds them until it lets go
+        private static HashSet<int> buttonsHeld = new HashSet<int>();      // held past their first frame
         private static Vector2 queuedScroll;
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => keysDown.Count > 0 || buttonsDown.Count > 0;
+        public static bool anyKey => keysDown.Count > 0 || buttonsDown.Count > 0 || buttonsHeld.Count > 0;
         public static bool anyKeyDown => anyKey;
 
         public static bool GetKey(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
         public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
-        public static bool GetMouseButton(int button) => buttonsDown.Contains(button);
+        public static bool GetMouseButton(int button) => buttonsDown.Contains(button) || buttonsHeld.Contains(button);
         public static bool GetMouseButtonDown(int button) => buttonsDown.Contains(button);
         public static bool GetMouseButtonUp(int button) => buttonsUp.Contains(button);
 
@@ -157,6 +159,23 @@ namespace UnityEngine
             lock (gate)
             {
                 queuedButtons.Add(button);
+            }
+        }
+
+        // Holds a mouse button down from the next frame (a drag) until the host lets go; it is up the frame after.
+        public static void HoldMouse(int button, bool hold)
+        {
+            lock (gate)
+            {
+                if (hold)
+                {
+                    queuedButtons.Add(button);
+                    heldButtons.Add(button);
+                }
+                else
+                {
+                    heldButtons.Remove(button);
+                }
             }
         }
 
@@ -180,9 +199,13 @@ namespace UnityEngine
                 keysUp = keysDown;
                 keysDown = queuedKeys;
                 queuedKeys = new HashSet<KeyCode>();
-                buttonsUp = buttonsDown;
+                buttonsUp = new HashSet<int>(buttonsDown);
+                buttonsUp.UnionWith(buttonsHeld);
                 buttonsDown = queuedButtons;
                 queuedButtons = new HashSet<int>();
+                buttonsHeld = new HashSet<int>(heldButtons);
+                buttonsHeld.ExceptWith(buttonsDown);
+                buttonsUp.ExceptWith(buttonsHeld);
                 mouseScrollDelta = queuedScroll;
                 queuedScroll = Vector2.zero;
             }
@@ -198,6 +221,8 @@ namespace UnityEngine
                 queuedButtons.Clear();
                 buttonsDown.Clear();
                 buttonsUp.Clear();
+                heldButtons.Clear();
+                buttonsHeld.Clear();
                 queuedScroll = Vector2.zero;
                 mouseScrollDelta = Vector2.zero;
                 mousePosition = Vector3.zero;

@@ -141,7 +141,7 @@ namespace UnityEngine
 
     public class LineRenderer : Renderer
     {
-        private Vector3[] positions = new Vector3[0];
+        private Vector3[] positions = { Vector3.zero, new Vector3(0, 0, 1) };   // a new LineRenderer holds two points, as in Unity
 
         public float startWidth;
         public float endWidth;

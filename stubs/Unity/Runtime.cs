@@ -243,7 +243,8 @@ namespace UnityEngine
             {
                 return;
             }
-            for (int n = 0; n < 10 && b.invokes.Contains(inv) && inv.next <= Time.time; n++)
+            // at most once a frame, however small the rate
+            if (inv.next <= Time.time)
             {
                 if (inv.rate <= 0)
                 {

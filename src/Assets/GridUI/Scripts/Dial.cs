@@ -325,7 +325,7 @@ public class Dial : GridUI.GameWindow
         float newValue;
         if(float.TryParse(minInputField.text, out newValue))
         {
-            if((newValue - alarmMin)/(alarmMax - alarmMin) < 0)
+            if((newValue - min)/(max - min) < 0)
             {
                 alarmMin = min;
                 minInputField.text = alarmMin.ToString();
@@ -343,7 +343,7 @@ public class Dial : GridUI.GameWindow
 
         if (float.TryParse(maxInputField.text, out newValue))
         {
-            if ((newValue - alarmMin) / (alarmMax - alarmMin) > 1)
+            if ((newValue - min) / (max - min) > 1)
             {
                 alarmMax = max;
                 maxInputField.text = alarmMax.ToString();
