@@ -44,7 +44,7 @@ public static class XMLHelper
 		writer.WriteStartElement("Options");
 		for(int i = 0; i < varScreen.GetNumStats(); ++i)
 		{
-			writer.WriteAttributeString(varScreen.GetName(i), varScreen.GetValue(i).ToString());
+			writer.WriteAttributeString(XmlConvert.EncodeLocalName(varScreen.GetName(i)), varScreen.GetValue(i).ToString());
 		}
 		writer.WriteEndElement();
 

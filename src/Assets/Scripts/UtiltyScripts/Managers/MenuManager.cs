@@ -28,7 +28,11 @@ public class MenuManager : MonoBehaviour
         menu.AddButton("Save File", () => UIController.instance.SetActive<FileBrowserScreen>(true).SetState(false));
         menu.AddButton("New Dial", () => DialManager.instance.AddDial().Init(0, true));
         menu.AddButton("New Log Browser", () => LogManager.instance.AddLogBrowser().Init());
-        menu.AddToggle("Axis Mode", GridManager.instance.SetGridManipMode);
+        menu.AddToggle("Axis Mode", isOn =>
+        {
+            if (isOn != GridFlags.gridManipMode)
+                GridManager.instance.SetGridManipMode(isOn);
+        });
         labelAllToggle = menu.AddToggle("Label All Points", isOn =>
         {
             if (isOn != GridFlags.labelAllPoints)
