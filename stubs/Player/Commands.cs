@@ -12,7 +12,8 @@ using UnityEngine.UI;
 
 public static class Commands
 {
-    public const string Help = "commands: click PATH | key KEYCODE | type PATH TEXT | choose PATH INDEX|OPTION | toggle PATH [on|off] | show [PATH] | quit\n";
+    public const string Help = "commands: click PATH | key KEYCODE | hold BUTTON|KEYCODE | release BUTTON|KEYCODE | type PATH TEXT | choose PATH INDEX|OPTION | toggle PATH [on|off] | mouse X Y | mouse PATH | press BUTTON | scroll DY | show [PATH] | quit\n"
+        + "a PATH may end in #N: the Nth active object it names\n";
 
     //Runs one command line and returns what it prints
     public static string Run(string line)
@@ -27,12 +28,36 @@ public static class Commands
             Application.Quit();
             return string.Empty;
         }
-        if (command == "key")
+        if (command == "key" || command == "hold" || command == "release")
         {
             KeyCode key;
-            if (words.Length < 2 || !Enum.TryParse(words[1], true, out key))
+            int button;
+            if (words.Length > 1 && command != "key" && int.TryParse(words[1], out button))
+                Input.HoldMouse(button, command == "hold");
+            else if (words.Length < 2 || !Enum.TryParse(words[1], true, out key))
                 return "no such key\n";
-            Input.Press(key);
+            else if (command == "key")
+                Input.Press(key);
+            else
+                Input.HoldKey(key, command == "hold");
+            return string.Empty;
+        }
+        if (command == "press" || command == "scroll")
+        {
+            float amount;
+            if (words.Length < 2 || !float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out amount))
+                return Help;
+            if (command == "press")
+                Input.PressMouse((int)amount);
+            else
+                Input.Scroll(new Vector2(0, amount));
+            return string.Empty;
+        }
+        float x, y;
+        if (command == "mouse" && words.Length == 3 && float.TryParse(words[1], NumberStyles.Float, CultureInfo.InvariantCulture, out x)
+            && float.TryParse(words[2], NumberStyles.Float, CultureInfo.InvariantCulture, out y))
+        {
+            Input.MoveMouse(new Vector3(x, y, 0));
             return string.Empty;
         }
 
@@ -49,8 +74,9 @@ public static class Commands
         if (command == "show")
             return Show(words.Length > 1 ? Find(words[1]) : null);
 
+        //a person acts on what is shown only
         GameObject target = words.Length > 1 ? Find(words[1]) : null;
-        if (target == null)
+        if (target == null || !target.activeInHierarchy)
             return words.Length > 1 ? "not found: " + words[1] + "\n" : Help;
         string argument = words.Length > 2 ? words[2] : string.Empty;
 
@@ -67,6 +93,12 @@ public static class Commands
                 return string.Empty;
             case "choose":
                 return Choose(target, argument);
+            case "mouse":
+                //a UI object's centre (the overlay canvas is in screen pixels), or a scene object as the camera sees it
+                RectTransform rectTransform = target.transform as RectTransform;
+                Vector3 point = rectTransform != null ? rectTransform.TransformPoint(new Vector3(rectTransform.rect.x + rectTransform.rect.width / 2, rectTransform.rect.y + rectTransform.rect.height / 2, 0)) : Camera.main.WorldToScreenPoint(target.transform.position);
+                Input.MoveMouse(new Vector3(point.x, point.y, 0));
+                return string.Format(CultureInfo.InvariantCulture, "mouse {0:0.#} {1:0.#}\n", point.x, point.y);
             case "toggle":
                 Toggle toggle = target.GetComponent<Toggle>();
                 if (toggle == null)
@@ -117,18 +149,27 @@ public static class Commands
         return string.Empty;
     }
 
-    //The object of the scene whose path is, or ends with, the given path; an active one first (assets are left out)
+    //The object of the scene whose path is, or ends with, the given path; an active one first (assets are left out).
+    //PATH#N is the Nth active one, in scene order.
     public static GameObject Find(string path)
     {
+        int nth = 1;
+        int mark = path.LastIndexOf('#');
+        bool numbered = mark >= 0 && int.TryParse(path.Substring(mark + 1), out nth);
+        if (numbered)
+            path = path.Substring(0, mark);
+        else
+            nth = 1;
+
         GameObject found = null;
         foreach (GameObject go in AllObjects())
         {
             string goPath = PathOf(go.transform);
             if (goPath == path || goPath.EndsWith("/" + path))
             {
-                if (go.activeInHierarchy)
+                if (go.activeInHierarchy && --nth == 0)
                     return go;
-                if (found == null)
+                if (found == null && !numbered)
                     found = go;
             }
         }

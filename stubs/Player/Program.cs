@@ -31,7 +31,7 @@ public static class Program
         PlayerLoop.Run(60, () =>
         {
             string line;
-            while (lines.TryDequeue(out line))
+            if (lines.TryDequeue(out line))     //one a frame, as a person types them
             {
                 try
                 {

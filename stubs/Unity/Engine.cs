@@ -122,35 +122,63 @@ namespace UnityEngine
     // Nothing is held down unless the host presses it: a press is down for one frame and up the next.
     public static class Input
     {
+        // Keys or mouse buttons: pressed for one frame, or held by the host from the next frame until it lets go; each is
+        // up the frame after its last.
+        private class Presses<T>
+        {
+            private HashSet<T> queued = new HashSet<T>();
+            private HashSet<T> hostHeld = new HashSet<T>();
+            internal HashSet<T> down = new HashSet<T>();
+            internal HashSet<T> held = new HashSet<T>();      // held past their first frame
+            internal HashSet<T> up = new HashSet<T>();
+
+            internal bool Get(T item) => down.Contains(item) || held.Contains(item);
+
+            internal void Press(T item, bool hold)
+            {
+                queued.Add(item);
+                if (hold)
+                    hostHeld.Add(item);
+            }
+
+            internal void Release(T item) => hostHeld.Remove(item);
+
+            internal void Advance()
+            {
+                up = new HashSet<T>(down);
+                up.UnionWith(held);
+                down = queued;
+                queued = new HashSet<T>();
+                held = new HashSet<T>(hostHeld);
+                held.ExceptWith(down);
+                up.ExceptWith(held);
+            }
+        }
+
         private static readonly object gate = new object();
-        private static HashSet<KeyCode> queuedKeys = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> keysDown = new HashSet<KeyCode>();
-        private static HashSet<KeyCode> keysUp = new HashSet<KeyCode>();
-        private static HashSet<int> queuedButtons = new HashSet<int>();
-        private static HashSet<int> buttonsDown = new HashSet<int>();
-        private static HashSet<int> buttonsUp = new HashSet<int>();
-        private static HashSet<int> heldButtons = new HashSet<int>();      // the host holds them until it lets go
-        private static HashSet<int> buttonsHeld = new HashSet<int>();      // held past their first frame
+        private static Presses<KeyCode> keys = new Presses<KeyCode>();
+        private static Presses<int> buttons = new Presses<int>();
         private static Vector2 queuedScroll;
 
         public static Vector3 mousePosition { get; private set; }
         public static Vector2 mouseScrollDelta { get; private set; }
-        public static bool anyKey => keysDown.Count > 0 || buttonsDown.Count > 0 || buttonsHeld.Count > 0;
+        public static bool anyKey => keys.down.Count > 0 || keys.held.Count > 0 || buttons.down.Count > 0 || buttons.held.Count > 0;
         public static bool anyKeyDown => anyKey;
 
-        public static bool GetKey(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKeyDown(KeyCode key) => keysDown.Contains(key);
-        public static bool GetKeyUp(KeyCode key) => keysUp.Contains(key);
-        public static bool GetMouseButton(int button) => buttonsDown.Contains(button) || buttonsHeld.Contains(button);
-        public static bool GetMouseButtonDown(int button) => buttonsDown.Contains(button);
-        public static bool GetMouseButtonUp(int button) => buttonsUp.Contains(button);
+        public static bool GetKey(KeyCode key) => keys.Get(key);
+        public static bool GetKeyDown(KeyCode key) => keys.down.Contains(key);
+        public static bool GetKeyUp(KeyCode key) => keys.up.Contains(key);
+        public static bool GetMouseButton(int button) => buttons.Get(button);
+        public static bool GetMouseButtonDown(int button) => buttons.down.Contains(button);
+        public static bool GetMouseButtonUp(int button) => buttons.up.Contains(button);
 
-        // Host hooks: press a key or a mouse button in the next frame, move the mouse, scroll for one frame.
+        // Host hooks: press a key or a mouse button in the next frame, or hold it from then until the host lets go (a drag);
+        // move the mouse, scroll for one frame.
         public static void Press(KeyCode key)
         {
             lock (gate)
             {
-                queuedKeys.Add(key);
+                keys.Press(key, false);
             }
         }
 
@@ -158,24 +186,29 @@ namespace UnityEngine
         {
             lock (gate)
             {
-                queuedButtons.Add(button);
+                buttons.Press(button, false);
             }
         }
 
-        // Holds a mouse button down from the next frame (a drag) until the host lets go; it is up the frame after.
+        public static void HoldKey(KeyCode key, bool hold)
+        {
+            lock (gate)
+            {
+                if (hold)
+                    keys.Press(key, true);
+                else
+                    keys.Release(key);
+            }
+        }
+
         public static void HoldMouse(int button, bool hold)
         {
             lock (gate)
             {
                 if (hold)
-                {
-                    queuedButtons.Add(button);
-                    heldButtons.Add(button);
-                }
+                    buttons.Press(button, true);
                 else
-                {
-                    heldButtons.Remove(button);
-                }
+                    buttons.Release(button);
             }
         }
 
@@ -196,16 +229,8 @@ namespace UnityEngine
         {
             lock (gate)
             {
-                keysUp = keysDown;
-                keysDown = queuedKeys;
-                queuedKeys = new HashSet<KeyCode>();
-                buttonsUp = new HashSet<int>(buttonsDown);
-                buttonsUp.UnionWith(buttonsHeld);
-                buttonsDown = queuedButtons;
-                queuedButtons = new HashSet<int>();
-                buttonsHeld = new HashSet<int>(heldButtons);
-                buttonsHeld.ExceptWith(buttonsDown);
-                buttonsUp.ExceptWith(buttonsHeld);
+                keys.Advance();
+                buttons.Advance();
                 mouseScrollDelta = queuedScroll;
                 queuedScroll = Vector2.zero;
             }
@@ -215,14 +240,8 @@ namespace UnityEngine
         {
             lock (gate)
             {
-                queuedKeys.Clear();
-                keysDown.Clear();
-                keysUp.Clear();
-                queuedButtons.Clear();
-                buttonsDown.Clear();
-                buttonsUp.Clear();
-                heldButtons.Clear();
-                buttonsHeld.Clear();
+                keys = new Presses<KeyCode>();
+                buttons = new Presses<int>();
                 queuedScroll = Vector2.zero;
                 mouseScrollDelta = Vector2.zero;
                 mousePosition = Vector3.zero;

@@ -298,8 +298,9 @@ public class GridTests
             {
                 Press(tuner, keys[i]);
                 Assert.Equal(grids.grids[i].gridName, Title(grids.IsGrid2D() ? (GridRenderer)grids.renderer2D : map));
+                Assert.Equal(i, Commands.Find("tabMenu/gridDropdown").GetComponent<TMP_Dropdown>().value);
             }
-            Press(tuner, "Alpha1");
+            tuner.Do("choose tabMenu/gridDropdown Fuel Map");
             Assert.Equal("Fuel Map", Title(map));
 
             //M and N scale the points' labels; with LeftShift, the axis text
@@ -323,6 +324,18 @@ public class GridTests
                 Assert.True(Point(map, i).valueText.gameObject.activeSelf);
             Assert.Contains("\"labelAllPoints\":true", tuner.EditorJson);
 
+            //J and P show on the menu's toggles, and the toggles turn the modes off again
+            Press(tuner, "P");
+            Assert.True(GridFlags.autoSelectMode);
+            Assert.True(Commands.Find("tabMenu/Label All Points").GetComponent<Toggle>().isOn);
+            Assert.True(Commands.Find("tabMenu/Auto Select").GetComponent<Toggle>().isOn);
+            tuner.Do("click tabMenu/Label All Points");
+            tuner.Do("click tabMenu/Auto Select");
+            Assert.False(GridFlags.labelAllPoints || GridFlags.autoSelectMode);
+            Assert.False(Commands.Find("tabMenu/Label All Points").GetComponent<Toggle>().isOn);
+            Assert.False(Commands.Find("tabMenu/Auto Select").GetComponent<Toggle>().isOn);
+            Press(tuner, "J");
+
             //K forgets the chosen port and searches them all
             Assert.True(tuner.Until(() => tuner.output.Contains("messageText: Searching for VelroTro ECU on: /dev/ttyS9"), 15), tuner.output);
             tuner.Frames(30);
@@ -335,6 +348,7 @@ public class GridTests
             tuner.Quit();
             tuner.Start();
             Assert.True(GridFlags.labelAllPoints);
+            Assert.True(Commands.Find("tabMenu/Label All Points").GetComponent<Toggle>().isOn);
             LoadConfigFile(tuner, "map.augee");
             Assert.True(Point(GridManager.instance.renderer3D, 0).valueText.gameObject.activeSelf);
         }

@@ -500,6 +500,9 @@ public class WindowTests
             tuner.Do("click tabMenu/New Log Browser");
             tuner.Do("choose LogBrowser/streamDropdowns1 Coolant Temperature");
             tuner.Frames(3);
+            UIController.instance.FocusWindow = null;
+            tuner.Do("key I");      //the shown grid's camera zooms in
+            tuner.Frames(3);
 
             tuner.Do("click tabMenu/Quit");
             Assert.True(PlayerLoop.QuitRequested);
@@ -508,6 +511,7 @@ public class WindowTests
             Assert.Single(saved.dialData);
             Assert.Single(saved.logData);
             Assert.Equal(22, saved.gridData.Count);
+            Assert.True(saved.gridData.Single(g => g.gridName == "Fuel Map").distance < 200);
             Assert.True(saved.windowData.Single(w => w.windowName == "GridUI.SummaryScreen").isActive);
 
             tuner.Start();

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using TMPro;
 using UnityEngine;
@@ -13,7 +14,7 @@ namespace GridUI
         [SerializeField] private Toggle toggleTemplate;
         public TMP_Dropdown gridDropdown;
 
-        private List<Toggle> modeToggles = new List<Toggle>();
+        private Dictionary<Toggle, Func<bool>> modeToggles = new Dictionary<Toggle, Func<bool>>();
 
         public void Initialise()
         {
@@ -29,22 +30,22 @@ namespace GridUI
             button.onClick.AddListener(onClick);
         }
 
-        public Toggle AddToggle(string label, UnityAction<bool> onValueChanged)
+        public void AddToggle(string label, Func<bool> isModeOn, UnityAction<bool> onValueChanged)
         {
             Toggle toggle = Instantiate(toggleTemplate, transform);
             toggle.name = label;
             toggle.gameObject.SetActive(true);
-            toggle.SetIsOnWithoutNotify(false);
+            toggle.SetIsOnWithoutNotify(isModeOn());
             toggle.onValueChanged.AddListener(onValueChanged);
-            modeToggles.Add(toggle);
-            return toggle;
+            modeToggles.Add(toggle, isModeOn);
         }
 
+        //Each mode toggle shows whether its mode is on, however the mode was changed
         public void ClearActiveButtons()
         {
-            foreach (Toggle toggle in modeToggles)
+            foreach (KeyValuePair<Toggle, Func<bool>> modeToggle in modeToggles)
             {
-                toggle.SetIsOnWithoutNotify(false);
+                modeToggle.Key.SetIsOnWithoutNotify(modeToggle.Value());
             }
         }
     }

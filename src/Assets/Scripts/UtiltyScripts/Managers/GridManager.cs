@@ -17,7 +17,7 @@ public class GridManager : MonoBehaviour
 
     private bool orthoWasOpen;
 
-    private int currentIndex;
+    public int currentIndex { get; private set; }
     private GridView currentView;
     private GridData currentGrid;
     private GridRenderer currentRenderer;

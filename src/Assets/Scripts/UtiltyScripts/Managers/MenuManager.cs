@@ -1,14 +1,12 @@
 using System.Collections.Generic;
 using GridUI;
 using UnityEngine;
-using UnityEngine.UI;
 
 public class MenuManager : MonoBehaviour
 {
     public static MenuManager instance;
 
     private Menu menu;
-    private Toggle labelAllToggle;
 
     public void Initialise()
     {
@@ -28,17 +26,17 @@ public class MenuManager : MonoBehaviour
         menu.AddButton("Save File", () => UIController.instance.SetActive<FileBrowserScreen>(true).SetState(false));
         menu.AddButton("New Dial", () => DialManager.instance.AddDial().Init(0, true));
         menu.AddButton("New Log Browser", () => LogManager.instance.AddLogBrowser().Init());
-        menu.AddToggle("Axis Mode", isOn =>
+        menu.AddToggle("Axis Mode", () => GridFlags.gridManipMode, isOn =>
         {
             if (isOn != GridFlags.gridManipMode)
                 GridManager.instance.SetGridManipMode(isOn);
         });
-        labelAllToggle = menu.AddToggle("Label All Points", isOn =>
+        menu.AddToggle("Label All Points", () => GridFlags.labelAllPoints, isOn =>
         {
             if (isOn != GridFlags.labelAllPoints)
                 SetLabelAllPoints();
         });
-        menu.AddToggle("Auto Select", isOn => GridFlags.autoSelectMode = isOn);
+        menu.AddToggle("Auto Select", () => GridFlags.autoSelectMode, isOn => GridFlags.autoSelectMode = isOn);
         menu.AddButton("Security Key", () => UIController.instance.SetActive<InputScreen>(true).SetText("Security Key", "Enter the ECU security key", SetSecurityKey));
         menu.AddButton("Quit", Quit);
         menu.gridDropdown.onValueChanged.AddListener(GridManager.instance.SetGrid);
@@ -52,14 +50,15 @@ public class MenuManager : MonoBehaviour
 
     void Update()
     {
-        //one grid entry per loaded grid
+        //one grid entry per loaded grid, the shown one chosen; each mode toggle shows its mode
         List<GridData> grids = GridManager.instance.grids;
         if (menu.gridDropdown.options.Count != grids.Count)
         {
             menu.gridDropdown.ClearOptions();
             menu.gridDropdown.AddOptions(grids.ConvertAll(grid => grid.gridName));
-            menu.gridDropdown.SetValueWithoutNotify(0);
         }
+        menu.gridDropdown.SetValueWithoutNotify(GridManager.instance.currentIndex);
+        menu.ClearActiveButtons();
     }
 
     void SetSecurityKey(string key)
@@ -73,7 +72,6 @@ public class MenuManager : MonoBehaviour
     {
         GridFlags.labelAllPoints = !GridFlags.labelAllPoints;
         GridManager.instance.LabelAllPoints(GridFlags.labelAllPoints);
-        labelAllToggle.SetIsOnWithoutNotify(GridFlags.labelAllPoints);
 
         GameSave gameSave = GameSave.Create();
         EditorSaveData editorSaveData = gameSave.Load<EditorSaveData>(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json");
@@ -102,7 +100,14 @@ public class MenuManager : MonoBehaviour
         editorSaveData.windowData = UIController.instance.GetWindowSaveData();
         editorSaveData.dialData = DialManager.instance.GetDialSaveData();
         editorSaveData.logData = LogManager.instance.GetLogBrowserSaveData();
-        editorSaveData.gridData = GridManager.instance.GetGridCameraSaveData();
+        //each grid's camera as it was left, the shown one's as it is now
+        GridManager grids = GridManager.instance;
+        editorSaveData.gridData = grids.GetGridCameraSaveData();
+        if (grids.currentIndex >= 0)
+        {
+            string gridName = editorSaveData.gridData[grids.currentIndex].gridName;
+            editorSaveData.gridData[grids.currentIndex] = grids.IsGrid2D() ? CameraController.instance.Save2DCamera(gridName) : CameraController.instance.Save3DCamera(gridName);
+        }
         gameSave.Save(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json", editorSaveData);
     }
 }
