@@ -130,11 +130,10 @@ public static class Commands
 
     static string Choose(GameObject target, string option)
     {
-        Dropdown dropdown = target.GetComponent<Dropdown>();
-        TMP_Dropdown tmpDropdown = target.GetComponent<TMP_Dropdown>();
-        List<string> options = dropdown != null ? dropdown.options.ConvertAll(o => o.text) : tmpDropdown != null ? tmpDropdown.options.ConvertAll(o => o.text) : null;
-        if (options == null)
+        DropdownBase dropdown = target.GetComponent<DropdownBase>();
+        if (dropdown == null)
             return "not a dropdown\n";
+        List<string> options = dropdown.options.ConvertAll(o => o.text);
 
         int index;
         if (!int.TryParse(option, out index))
@@ -142,10 +141,7 @@ public static class Commands
         if (index < 0 || index >= options.Count)
             return "no such option: " + option + "\n";
 
-        if (dropdown != null)
-            dropdown.value = index;
-        else
-            tmpDropdown.value = index;
+        dropdown.value = index;
         return string.Empty;
     }
 
@@ -220,8 +216,7 @@ public static class Commands
         TMP_InputField inputField = go.GetComponent<TMP_InputField>();
         Graphic graphic = go.GetComponent<Graphic>();
         Toggle toggle = go.GetComponent<Toggle>();
-        Dropdown dropdown = go.GetComponent<Dropdown>();
-        TMP_Dropdown tmpDropdown = go.GetComponent<TMP_Dropdown>();
+        DropdownBase dropdown = go.GetComponent<DropdownBase>();
 
         if (tmpText != null)
             builder.Append(" \"").Append(tmpText.text).Append('"');
@@ -235,8 +230,6 @@ public static class Commands
             builder.Append(toggle.isOn ? " (on)" : " (off)");
         if (dropdown != null && dropdown.options.Count > 0)
             builder.Append(" <").Append(dropdown.options[dropdown.value].text).Append('>');
-        if (tmpDropdown != null && tmpDropdown.options.Count > 0)
-            builder.Append(" <").Append(tmpDropdown.options[tmpDropdown.value].text).Append('>');
         builder.Append('\n');
 
         for (int i = 0; i < transform.childCount; i++)

@@ -56,50 +56,7 @@ namespace TMPro
         }
     }
 
-    public class TMP_Dropdown : Selectable
+    public class TMP_Dropdown : DropdownBase
     {
-        [Serializable]
-        public class OptionData
-        {
-            public string text;
-        }
-
-        private int selected;
-
-        public List<OptionData> options = new List<OptionData>();
-        public UnityEvent<int> onValueChanged = new UnityEvent<int>();
-
-        public int value
-        {
-            get => selected;
-            set
-            {
-                int v = Mathf.Clamp(value, 0, options.Count - 1);
-                if (options.Count > 0 && v != selected)
-                {
-                    selected = v;
-                    onValueChanged.Invoke(v);
-                }
-            }
-        }
-
-        public void SetValueWithoutNotify(int input)
-        {
-            selected = options.Count == 0 ? 0 : Mathf.Clamp(input, 0, options.Count - 1);
-        }
-
-        public void ClearOptions()
-        {
-            options.Clear();
-            selected = 0;
-        }
-
-        public void AddOptions(List<string> names)
-        {
-            foreach (string n in names)
-            {
-                options.Add(new OptionData { text = n });
-            }
-        }
     }
 }

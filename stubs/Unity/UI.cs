@@ -186,7 +186,8 @@ namespace UnityEngine.UI
         [NonSerialized] internal readonly List<Toggle> toggles = new List<Toggle>();
     }
 
-    public class Dropdown : Selectable
+    // What Dropdown and TMPro's TMP_Dropdown share here: the options and the chosen one
+    public class DropdownBase : Selectable
     {
         [Serializable]
         public class OptionData
@@ -213,6 +214,11 @@ namespace UnityEngine.UI
             }
         }
 
+        public void SetValueWithoutNotify(int input)
+        {
+            selected = options.Count == 0 ? 0 : Mathf.Clamp(input, 0, options.Count - 1);
+        }
+
         public void ClearOptions()
         {
             options.Clear();
@@ -226,6 +232,10 @@ namespace UnityEngine.UI
                 options.Add(new OptionData { text = n });
             }
         }
+    }
+
+    public class Dropdown : DropdownBase
+    {
     }
 
     public class ScrollRect : Behaviour, IRectComponent
