@@ -1,4 +1,4 @@
-// Stand-in for Unity's rendering, audio and physics types (Camera, Renderer, Mesh, Material, textures, TextMesh, AudioSource, Physics, Graphics, GL): state only, nothing drawn, played or simulated
+// Stand-in for Unity's rendering, audio and physics types (Camera, Renderer, Mesh, Material, textures, TextMesh, AudioSource, Physics, Graphics, GL): state only, nothing drawn, played or simulated; Physics.Raycast hits mesh and sphere colliders
 using System;
 
 namespace UnityEngine
@@ -76,14 +76,33 @@ namespace UnityEngine
     public struct RaycastHit
     {
         public Vector3 point;
+        internal Collider collider;
     }
 
     public static class Physics
     {
+        // The nearest hit along the ray among the colliders of active objects.
         public static bool Raycast(Ray ray, out RaycastHit hitInfo)
         {
             hitInfo = default;
-            return false;
+            float nearest = float.MaxValue;
+            foreach (GameObject go in PlayerLoop.objects)
+            {
+                if (!go.activeInHierarchy)
+                {
+                    continue;
+                }
+                foreach (Component c in go.components)
+                {
+                    if (c is Collider collider && !collider.destroyed && collider.Hit(ray, out float distance) && distance < nearest)
+                    {
+                        nearest = distance;
+                        hitInfo.point = ray.origin + ray.direction * distance;
+                        hitInfo.collider = collider;
+                    }
+                }
+            }
+            return hitInfo.collider != null;
         }
     }
 
@@ -193,9 +212,65 @@ namespace UnityEngine
         }
     }
 
-    public class MeshCollider : Component
+    public abstract class Collider : Component
     {
+        // The distance along the ray (from its origin, in world units) to where it first meets this collider.
+        internal abstract bool Hit(Ray ray, out float distance);
+    }
+
+    // The mesh's triangles in world space, hit from either side.
+    public class MeshCollider : Collider
+    {
+        private const float Edge = 1e-4f;      // so that rounding opens no crack between triangles
         public Mesh sharedMesh;
+
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            distance = float.MaxValue;
+            if (sharedMesh == null)
+            {
+                return false;
+            }
+            Vector3[] v = Array.ConvertAll(sharedMesh.vertices, transform.TransformPoint);
+            int[] t = sharedMesh.triangles;
+            for (int i = 0; i + 2 < t.Length; i += 3)
+            {
+                Vector3 a = v[t[i]];
+                Vector3 e1 = v[t[i + 1]] - a;
+                Vector3 e2 = v[t[i + 2]] - a;
+                Vector3 p = Vector3.Cross(ray.direction, e2);
+                float det = Vector3.Dot(e1, p);
+                if (det == 0)
+                {
+                    continue;
+                }
+                Vector3 s = ray.origin - a;
+                Vector3 q = Vector3.Cross(s, e1);
+                float u = Vector3.Dot(s, p) / det;
+                float w = Vector3.Dot(ray.direction, q) / det;
+                float d = Vector3.Dot(e2, q) / det;
+                if (u >= -Edge && w >= -Edge && u + w <= 1 + Edge && d >= 0 && d < distance)
+                {
+                    distance = d;
+                }
+            }
+            return distance < float.MaxValue;
+        }
+    }
+
+    // Unity's sphere primitive: radius 0.5 about the object's origin, scaled by its largest axis.
+    public class SphereCollider : Collider
+    {
+        internal override bool Hit(Ray ray, out float distance)
+        {
+            Vector3 scale = transform.lossyScale;
+            float radius = 0.5f * Math.Max(Math.Abs(scale.x), Math.Max(Math.Abs(scale.y), Math.Abs(scale.z)));
+            Vector3 fromCentre = ray.origin - transform.position;
+            float b = Vector3.Dot(fromCentre, ray.direction);
+            float disc = b * b - Vector3.Dot(fromCentre, fromCentre) + radius * radius;
+            distance = disc < 0 ? -1 : -b - (float)Math.Sqrt(disc);
+            return distance >= 0;
+        }
     }
 
     public class CapsuleCollider : Component

@@ -16,6 +16,8 @@ namespace UnityEngine
         private static readonly Dictionary<(Type, string), MethodInfo> messages = new Dictionary<(Type, string), MethodInfo>();
         internal static int frameCount;
         private static bool quitSent;
+        private static GameObject mouseOver;
+        private static GameObject mouseDownOn;
 
         // Raised by every text setter (Text, TMP_Text, TMP_InputField) when the value changes.
         public static event Action<Component, string> onTextChanged;
@@ -32,6 +34,7 @@ namespace UnityEngine
             frameCount++;
             Time.Advance();
             Input.Advance();
+            SendMouseEvents();
             MonoBehaviour[] all = behaviours.ToArray();
             foreach (MonoBehaviour b in all)
             {
@@ -143,11 +146,59 @@ namespace UnityEngine
             resources.Clear();
             onTextChanged = null;
             frameCount = 0;
+            mouseOver = mouseDownOn = null;
             QuitRequested = false;
             quitSent = false;
             Input.Reset();
             Time.Reset();
             RenderTexture.active = null;
+        }
+
+        // As Unity does before Update: OnMouseOver/Exit to the object whose collider is first under the pointer, and
+        // OnMouseDown to it when the left button goes down, then OnMouseDrag each frame it is held and OnMouseUp, to that same object.
+        private static void SendMouseEvents()
+        {
+            GameObject over = null;
+            Camera cam = Camera.main;
+            if (cam != null && Physics.Raycast(cam.ScreenPointToRay(Input.mousePosition), out RaycastHit hit))
+            {
+                over = hit.collider.gameObject;
+            }
+            if (mouseOver != over)
+            {
+                SendToObject(mouseOver, "OnMouseExit");
+            }
+            mouseOver = over;
+            SendToObject(over, "OnMouseOver");
+            if (Input.GetMouseButtonDown(0))
+            {
+                mouseDownOn = over;
+                SendToObject(over, "OnMouseDown");
+            }
+            else if (Input.GetMouseButton(0))
+            {
+                SendToObject(mouseDownOn, "OnMouseDrag");
+            }
+            if (Input.GetMouseButtonUp(0))
+            {
+                SendToObject(mouseDownOn, "OnMouseUp");
+                mouseDownOn = null;
+            }
+        }
+
+        private static void SendToObject(GameObject go, string message)
+        {
+            if (Object.IsNull(go))
+            {
+                return;
+            }
+            foreach (Component c in go.components.ToArray())
+            {
+                if (c is MonoBehaviour b && Running(b))
+                {
+                    Send(b, message);
+                }
+            }
         }
 
         internal static void TextChanged(Component text, string value)

@@ -113,7 +113,14 @@ public class GridTests
             Assert.True(Mathf.Abs(picked.x - live.x) <= cell.x && Mathf.Abs(picked.z - live.z) <= cell.z);
             Press(tuner, "P");
             Assert.False(GridFlags.autoSelectMode);
-            int p = map.selected.Single();
+            Assert.Single(map.selected);
+
+            //a left click over a point picks it: the raycast hits the grid's mesh
+            int p = 47;
+            Input.MoveMouse(Camera.main.WorldToScreenPoint(Point(map, p).transform.position));
+            Input.PressMouse(0);
+            tuner.Frames(2);
+            Assert.Equal(new[] { p }, map.selected);
             int start = fuel[p];
 
             //arrows step by the smallest step, Q and A by 5%
@@ -149,14 +156,22 @@ public class GridTests
             Assert.InRange(fuel[p], fuel[p - 15] + slope - 1, fuel[p - 15] + slope);
             Assert.Equal(grids.grids[0].dataPointHumanReadableArray[fuel[p]].ToString("0.##") + "ms", Point(map, p).valueText.text.text);
 
-            //axis mode: a click on the fourth speed handle (sent as Unity sends it; the stand-in's raycast hits nothing)
-            //picks the column, a typed value moves it; the ECU gets it once axis mode is left
+            //axis mode: a left drag of the fourth speed handle (Unity's OnMouseDown/Drag/Up to the sphere under the pointer)
+            //moves its speed site, a typed value sets it; the ECU gets it once axis mode is left
             tuner.Do("toggle tabMenu/Axis Mode on");
             Assert.True(GridFlags.gridManipMode);
-            grids.HandleAxisX(3, true);
-            Assert.Equal(15, map.selected.Count);
+            int[] speeds = grids.grids[0].xStepArrayRaw;
+            int dragged = speeds[3];
+            tuner.Do("mouse HandleSphere(Clone)#4");
+            tuner.Do("hold 0");
+            tuner.Frames(1);
+            Input.MoveMouse(Input.mousePosition - new Vector3(5, 0, 0));
+            tuner.Frames(1);
+            tuner.Do("release 0");
+            tuner.Frames(1);
+            Assert.True(speeds[3] < dragged);
             Command(tuner, "=2100");
-            int site = grids.grids[0].xStepArrayRaw[3];
+            int site = speeds[3];
             Assert.Equal(2100, site);
             tuner.Do("toggle tabMenu/Axis Mode off");
             Assert.False(GridFlags.gridManipMode);
