@@ -141,7 +141,13 @@ namespace UnityEngine
                     hostHeld.Add(item);
             }
 
-            internal void Release(T item) => hostHeld.Remove(item);
+            internal void Hold(T item, bool hold)
+            {
+                if (hold)
+                    Press(item, true);
+                else
+                    hostHeld.Remove(item);
+            }
 
             internal void Advance()
             {
@@ -194,10 +200,7 @@ namespace UnityEngine
         {
             lock (gate)
             {
-                if (hold)
-                    keys.Press(key, true);
-                else
-                    keys.Release(key);
+                keys.Hold(key, hold);
             }
         }
 
@@ -205,10 +208,7 @@ namespace UnityEngine
         {
             lock (gate)
             {
-                if (hold)
-                    buttons.Press(button, true);
-                else
-                    buttons.Release(button);
+                buttons.Hold(button, hold);
             }
         }
 
