@@ -369,7 +369,7 @@ public class VelroTroLiveDataManager
 					break;
 
 				case LiveDataTypes.FuelEconomy:
-					float fuelValueHalf = VelroTroRawValueConverter_001.FuelTimeRawToHuman(liveDataPacket.cylinderRequiredFuel) * ((liveDataPacket.engineSpeed / 60.0f) * 2.0f); //ms per s needed
+					float fuelValueHalf = VelroTroRawValueConverter_001.FuelTimeRawToHuman(liveDataPacket.cylinderRequiredFuel) * ((engineSpeed / 60.0f) * 2.0f); //ms per s needed
 					
 					//override so engine shutoff doesnt show small +ive fuel usage
 					if (fuelValueHalf > 6000f) { fuelValueHalf = 6000f; }
@@ -467,6 +467,12 @@ public class VelroTroLiveDataManager
 
 			foreach (VelroTroLiveDataStream stream in dataStreams)
 			{
+				//trim streams if greater than max
+				if (stream.streamItems.Count > maxStreamItems)
+				{
+					stream.streamItems.RemoveAt(0);
+				}
+
 				switch (stream.id)
 				{
 					case LiveDataTypes.DynoControlInput:
@@ -544,8 +550,8 @@ public class VelroTroLiveDataManager
 						break;
 
 					case LiveDataTypes.DynoRollerPower:
-						float rollerSpeed = GetLatestDataItemFromLiveDataType(LiveDataTypes.DynoRollerSpeed);
-						float rollerTorque = GetLatestDataItemFromLiveDataType(LiveDataTypes.DynoRollerTorque);
+						float rollerSpeed = (float)dynoData["ES"].AsFloat;
+						float rollerTorque = ((float)dynoData["ETS"].AsFloat) * 0.737562f;
 						float power_in_hp = ((rollerSpeed * rollerTorque) / 5252.0f);
 						stream.streamItems.Add(new VelroTroLiveDataStreamItem(power_in_hp, (int)power_in_hp, timestamp));
 						break;
@@ -600,7 +606,7 @@ public class VelroTroLiveDataManager
 		//add all items to a CSV string and put them in allLogData
 		long ticks = System.DateTime.Now.Ticks - logStartTicks;
 		TimeSpan time_since_log_start = new TimeSpan(ticks);
-		string logString = time_since_log_start.TotalSeconds.ToString("N2", System.Globalization.CultureInfo.InvariantCulture).Replace(",", ".").Trim() + ",";
+		string logString = time_since_log_start.TotalSeconds.ToString("N2", System.Globalization.CultureInfo.InvariantCulture).Replace(",", string.Empty).Trim() + ",";
 		
 		//calc biggest current log string for graph scroller
 		int currentLogLength = 0;
@@ -727,6 +733,7 @@ public class VelroTroLiveDataManager
 			catch
 			{
 				loggingToDiskFailed = true;
+				Glue.ErrorMessage("WARNING: CSV logging failure.");
 				onErrorMessage("WARNING: CSV logging failure.");
 				return 0;
 			}

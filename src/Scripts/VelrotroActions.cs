@@ -33,9 +33,13 @@ public class ActionManager : MonoBehaviour
         actions.Add(new MouseScrollAction(callback, receivingObject));
     }
 
+    bool anyKeyLastFrame;
+
     void Update()
     {
-        if (!Input.anyKey && !Input.anyKeyDown && Input.mouseScrollDelta == Vector2.zero)
+        bool keyReleased = anyKeyLastFrame;
+        anyKeyLastFrame = Input.anyKey;
+        if (!Input.anyKey && !Input.anyKeyDown && !keyReleased && Input.mouseScrollDelta == Vector2.zero)
         {
             bool mouseInput = false;
             for (int i = 0; i < 3; i++)

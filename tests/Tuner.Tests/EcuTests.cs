@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
+using System.Text.RegularExpressions;
 using GridUI;
 using UnityEngine;
 using Xunit;
@@ -120,7 +121,18 @@ public class EcuTests
             string port = Environment.GetEnvironmentVariable("ECU_PORT");
             Connect(tuner);
             tuner.Do("click tabMenu/Comms");
-            Assert.Equal("", tuner.Do("choose GridUI.CommsScreen/comDropdown " + port));
+
+            //the port is saved as the list showed it, though it has gone since
+            string id = "/sys/class/tty/" + Path.GetFileName(port) + "/device/id";
+            File.Delete(id);
+            try
+            {
+                Assert.Equal("", tuner.Do("choose GridUI.CommsScreen/comDropdown " + port));
+            }
+            finally
+            {
+                File.WriteAllText(id, "");
+            }
             Assert.Contains("\"commPort\":\"" + port + "\"", tuner.EditorJson);
 
             tuner.Quit();
@@ -149,6 +161,11 @@ public class EcuTests
             Assert.True(tuner.Until(() => Directory.GetFiles(Path.Combine(tuner.folder, "log"), "*.csv").Length == 1 && new FileInfo(Directory.GetFiles(Path.Combine(tuner.folder, "log"), "*.csv")[0]).Length > 1000, 10));
             string log = File.ReadAllText(Directory.GetFiles(Path.Combine(tuner.folder, "log"), "*.csv")[0]);
             Assert.Contains("Engine Speed", log);
+
+            //past 1000 s of logging the time column has no thousands separator
+            liveData.logStartTicks -= TimeSpan.TicksPerSecond * 2000;
+            string csv = Directory.GetFiles(Path.Combine(tuner.folder, "log"), "*.csv")[0];
+            Assert.True(tuner.Until(() => Regex.IsMatch(File.ReadAllText(csv), "\n20\\d\\d\\.\\d\\d,"), 10));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Xml;
 using System.Xml.Linq;
@@ -156,6 +157,16 @@ public class GridTests
             Assert.InRange(fuel[p], fuel[p - 15] + slope - 1, fuel[p - 15] + slope);
             Assert.Equal(grids.grids[0].dataPointHumanReadableArray[fuel[p]].ToString("0.##") + "ms", Point(map, p).valueText.text.text);
 
+            //a locked point that a click selects again is left as it is by a typed command
+            int kept = fuel[p];
+            Press(tuner, "L");
+            Input.PressMouse(0);
+            tuner.Frames(2);
+            Command(tuner, "+1");
+            Assert.Equal(new[] { p }, map.selected);
+            Assert.Equal(kept, fuel[p]);
+            Press(tuner, "U");
+
             //axis mode: a left drag of the fourth speed handle (Unity's OnMouseDown/Drag/Up to the sphere under the pointer)
             //moves its speed site, a typed value sets it; the ECU gets it once axis mode is left
             tuner.Do("toggle tabMenu/Axis Mode on");
@@ -192,14 +203,62 @@ public class GridTests
             SelectPoints(tuner, table, 2, 6);
             Press(tuner, "UpArrow");
             Assert.Equal(new[] { before[2] + 1, before[3] + 11, before[4] + 11, before[5] + 11, before[6] + 1 }, temperature.Skip(2).Take(5));
+            Command(tuner, "+10");
+            Assert.Equal(before.Skip(2).Take(5).Select(v => v + 11), temperature.Skip(2).Take(5));
             Press(tuner, "U");
             Assert.DoesNotContain(true, table.locked);
+
+            //a table whose sites fall from left to right: a typed site stays between its neighbours
+            tuner.Do("choose tabMenu/gridDropdown 11");
+            tuner.Do("toggle tabMenu/Axis Mode on");
+            tuner.Do("mouse HandleSphere(Clone)#5");
+            tuner.Do("press 0");
+            tuner.Frames(2);
+            Command(tuner, "*1.1");
+            Assert.Equal(154, grids.grids[11].xStepArrayRaw[4]);
+            Assert.InRange(Point(table, 4).transform.position.x, Point(table, 3).transform.position.x, Point(table, 5).transform.position.x);
+            tuner.Do("toggle tabMenu/Axis Mode off");
 
             //every change is in the ECU's RAM, and not yet in its EEPROM file
             Assert.True(tuner.Until(() => EcuRam().fuelMap[p] == fuel[p] && EcuRam().fuelMapSpeedSites[3] == site && EcuRam().fuelAirTempCompensationValues.SequenceEqual(temperature.Select(v => (byte)v))),
                 "RAM: fuel " + EcuRam().fuelMap[p] + ", speed site " + EcuRam().fuelMapSpeedSites[3] + ", table " + string.Join(",", EcuRam().fuelAirTempCompensationValues));
             Assert.Equal(fuel.Select(v => (ushort)v), EcuRam().fuelMap);
             Assert.Equal(eepromFile, File.ReadAllBytes(Path.Combine(tuner.folder, "ecu.eeprom")));
+
+            //a corner of the fuel map with fewer, then more load sites than speed sites: it loads, each load line has a
+            //point per speed, a shift right click puts the live marker under the pointer, a typed site moves its column
+            tuner.Do("choose tabMenu/gridDropdown 0");
+            foreach (int nz in new[] { 10, 15 })
+            {
+                int nx = 25 - nz;
+                GridData cut = (GridData)typeof(object).GetMethod("MemberwiseClone", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(grids.grids[0], null);
+                cut.xStepArrayRaw = speeds.Take(nx).ToArray();
+                cut.zStepArrayRaw = cut.zStepArrayRaw.Take(nz).ToArray();
+                cut.dataPointsRaw = Enumerable.Range(0, nx * nz).Select(i => fuel[i / nx * 15 + i % nx]).ToArray();
+                map.ReleaseGridData();
+                map.LoadGridData(cut, new GridView(nx * nz));
+                tuner.Frames(1);
+                IEnumerable<LineRenderer> lines = Enumerable.Range(0, map.transform.childCount).Select(i => map.transform.GetChild(i).GetComponent<LineRenderer>()).Where(line => line != null);
+                Assert.All(lines.Skip(nx), line => Assert.Equal(nx, line.positionCount));
+
+                Vector3 point = Point(map, 5 * nx + 4).transform.position;
+                Input.MoveMouse(Camera.main.WorldToScreenPoint(point));
+                Input.HoldKey(KeyCode.LeftShift, true);
+                Input.HoldMouse(1, true);
+                tuner.Frames(2);
+                Input.HoldMouse(1, false);
+                Input.HoldKey(KeyCode.LeftShift, false);
+                Assert.InRange(map.lerpPoint.transform.position.z, point.z - 1, point.z + 1);
+
+                tuner.Do("toggle tabMenu/Axis Mode on");
+                tuner.Do("mouse HandleSphere(Clone)#4");
+                tuner.Do("press 0");
+                tuner.Frames(2);
+                Command(tuner, "=2000");
+                for (int z = 0; z < nz; z++)
+                    Assert.Equal(Point(map, 3).transform.position.x, Point(map, z * nx + 3).transform.position.x);
+                tuner.Do("toggle tabMenu/Axis Mode off");
+            }
         }
     }
 
@@ -217,10 +276,12 @@ public class GridTests
 
             //the ortho view looks straight down on the live data's point of the 3D grid
             tuner.Do("click tabMenu/Ortho View");
+            RawImage image = Commands.Find("GridUI.OrthoViewScreen/image").GetComponent<RawImage>();
+            Texture first = image.texture;
             tuner.Frames(2);
+            Assert.False(first);        //the texture of the first size is destroyed when it is sized again
             Assert.True(ui.isOpen<OrthoViewScreen>());
             Assert.True(ortho.gameObject.activeSelf && ortho.enabled);
-            RawImage image = Commands.Find("GridUI.OrthoViewScreen/image").GetComponent<RawImage>();
             Assert.Equal(Color.white, image.color);
             Assert.NotNull(image.texture);
             Assert.NotNull(ortho.targetTexture);
@@ -238,9 +299,10 @@ public class GridTests
             Vector3 target = new Vector3(0, 0, -6);     //the camera orbits this at its zoom distance
             float distance = Vector3.Distance(camera.transform.position, target);
             Press(tuner, "I");
+            float pressed = Vector3.Distance(camera.transform.position, target);
             tuner.Frames(1);
             float zoomedIn = Vector3.Distance(camera.transform.position, target);
-            Assert.True(zoomedIn < distance);
+            Assert.True(pressed < distance && zoomedIn < pressed);     //the key's release is a last step
             Press(tuner, "O");
             tuner.Frames(1);
             Assert.True(Vector3.Distance(camera.transform.position, target) > zoomedIn);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
@@ -329,6 +330,7 @@ public class WindowTests
             DynoTests.StartWithDyno(tuner);
             tuner.Do("click tabMenu/Log Screen");
             Assert.True(Commands.Find("GridUI.LogScreen").activeSelf);
+            Assert.Contains("<None>", tuner.Do("show GridUI.LogScreen/logViewers0/streamDropdowns1"));
             Assert.Equal("", tuner.Do("choose GridUI.LogScreen/logViewers0/streamDropdowns0 Dyno Speed"));
             for (int speed = 1000; speed <= 3000; speed += 1000)
             {
@@ -487,6 +489,7 @@ public class WindowTests
     {
         using (Tuner tuner = new Tuner())
         {
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");     //a comma for the decimal point
             WriteConfig(tuner, "ecu.augee", EcuConfig(tuner));
             tuner.Start();
             tuner.Accept();
@@ -496,6 +499,10 @@ public class WindowTests
             tuner.Do("click tabMenu/About");
             tuner.Do("click tabMenu/New Dial");
             tuner.Do("choose Dial/dialSelectDropdown Engine Speed");
+            tuner.Do("toggle Dial/graphToggle off");
+            tuner.Do("toggle Dial/alarmToggle on");
+            tuner.Do("type Dial/minInputField 1,5");
+            tuner.Do("click Dial/setButton");
             Drag(Commands.Find("Canvas/Windows/Dial").GetComponent<Dial>(), new Vector2(300, -150));
             tuner.Do("click tabMenu/New Log Browser");
             tuner.Do("choose LogBrowser/streamDropdowns1 Coolant Temperature");
@@ -523,9 +530,12 @@ public class WindowTests
             Assert.True(dial.activeSelf);
             Assert.Contains("<Engine Speed>", tuner.Do("show Dial/dialSelectDropdown"));
             AssertAt(new Vector2(300, -150), dial.transform);
+            Assert.False(Commands.Find("Dial/graphParent").activeSelf);
+            Assert.Equal("1,5", Text("Dial/minInputField"));
             Assert.True(Commands.Find("Canvas/Windows/LogBrowser").activeSelf);
             Assert.Contains("<Coolant Temperature>", tuner.Do("show LogBrowser/streamDropdowns1"));
             Assert.Contains("<None>", tuner.Do("show LogBrowser/streamDropdowns0"));
+            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
         }
     }
 

@@ -247,6 +247,7 @@ public class CameraController : MonoBehaviour
         rotationX = gridSaveData.rotationX;
         rotationY = gridSaveData.rotationY;
         distance = gridSaveData.distance;
+        zoomFactor = 1 - (distance / camDistMax);
         RecalculateCamera();
     }
 

@@ -171,10 +171,10 @@ public class GridRenderer3D : GridRenderer {
 					xLineRenderers[drag.x].SetPosition(drag.y,linePos);
 					zLineRenderers[drag.y].SetPosition(drag.x,linePos);
 
-					SetTextMeshHeight (zAxisLabel1, (vertices [(vx - 1) * vy].y + vertices [0].y) * 0.5f);
+					SetTextMeshHeight (zAxisLabel1, (vertices [(vy - 1) * vx].y + vertices [0].y) * 0.5f);
 					SetTextMeshHeight (zAxisLabel2, (vertices [vx - 1].y + vertices [vx * vy - 1].y) * 0.5f);
 					SetTextMeshHeight (xAxisLabel1, (vertices [vx - 1].y + vertices [0].y) * 0.5f);
-					float yDist = (vertices [(vx - 1) * vy].y + vertices [vx * vy - 1].y) * 0.5f;
+					float yDist = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
 					SetTextMeshHeight (xAxisLabel2, yDist);
 					SetTextMeshHeight (graphLabel, yDist);
 				}
@@ -348,6 +348,7 @@ public class GridRenderer3D : GridRenderer {
 
 		if (vx * vy != heightValues.Length) {
 			AugDebug.Log ("The length of x and z step arrays does not match the number of points in the height values array.");
+			gridData = null;
 			return;
 		}
 
@@ -376,9 +377,9 @@ public class GridRenderer3D : GridRenderer {
 		float zMul = (gridHeight / (zStepArray [vy - 1] - zStepArray [0]));
 		float relGap = MinGapConst;
 
-		for (int i = 1; i < vx; i++) {
-			float difX = (xStepArray [i] - xStepArray [i - 1]) * xMul;
-			float difZ = (zStepArray [i] - zStepArray [i - 1]) * zMul;
+		for (int i = 1; i < Mathf.Max (vx, vy); i++) {
+			float difX = i < vx ? (xStepArray [i] - xStepArray [i - 1]) * xMul : relGap;
+			float difZ = i < vy ? (zStepArray [i] - zStepArray [i - 1]) * zMul : relGap;
 			if (difX < relGap) {
 				relGap = difX;
 			}
@@ -555,7 +556,7 @@ public class GridRenderer3D : GridRenderer {
 
 			for ( int j = 0; j < vy; j++) {
 
-				Vector3 pos = heightDrag [j * vy + i].transform.position;
+				Vector3 pos = heightDrag [j * vx + i].transform.position;
 				pos.y += 0.25f;
 				xLineRenderers [i].SetPosition(j,pos);
 				
@@ -577,7 +578,7 @@ public class GridRenderer3D : GridRenderer {
 			LineRenderer zLineRenderer = zTextArray [i].gameObject.AddComponent<LineRenderer> ();
 			zLineRenderer.material = lineMaterial;
 
-			zLineRenderer.positionCount = vy;
+			zLineRenderer.positionCount = vx;
 
 			zLineRenderer.startWidth = 0.3f;
 			zLineRenderer.endWidth = 0.3f;
@@ -588,7 +589,7 @@ public class GridRenderer3D : GridRenderer {
 
 			for ( int j = 0; j < vx; j++) {
 
-				Vector3 pos = heightDrag [i * vy + j].transform.position;
+				Vector3 pos = heightDrag [i * vx + j].transform.position;
 				pos.y += 0.25f;
 				zLineRenderers [i].SetPosition (j, pos);
 
@@ -600,9 +601,9 @@ public class GridRenderer3D : GridRenderer {
 		Vector3 zPosition2 = vertices [vertices.Length-1];
 
 
-		float gridHeightMid = (vertices [(vx - 1) * vy].y + vertices [vx * vy - 1].y) * 0.5f;
+		float gridHeightMid = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
 
-		SetTextMesh (zAxisLabel1, new Vector3 (zPosition1.x - textOffset, (vertices [(vx-1) * vy].y + vertices [0].y) * 0.5f, 0), data.zStepLabel, false);
+		SetTextMesh (zAxisLabel1, new Vector3 (zPosition1.x - textOffset, (vertices [(vy-1) * vx].y + vertices [0].y) * 0.5f, 0), data.zStepLabel, false);
 		SetTextMesh (zAxisLabel2, new Vector3 (zPosition2.x + textOffset, (vertices [vx - 1].y + vertices [vx * vy - 1].y) * 0.5f, 0), data.zStepLabel, false);
 		SetTextMesh (xAxisLabel1, new Vector3 (0, (vertices [vx - 1].y + vertices [0].y) * 0.5f, zPosition1.z - textOffset), data.xStepLabel);
 		SetTextMesh (xAxisLabel2, new Vector3 (0, gridHeightMid, zPosition2.z + textOffset), data.xStepLabel);
@@ -1047,10 +1048,10 @@ public class GridRenderer3D : GridRenderer {
 		if (Physics.Raycast (ray, out hit)) {
 			for (; xStep < vx-1 && hit.point.x > vertices [xStep].x; xStep++) {
 			}
-			for (; zStep < vy-1 && hit.point.z > vertices [zStep].z; zStep++) {
+			for (; zStep < vy-1 && hit.point.z > vertices [zStep * vx].z; zStep++) {
 			}
 			float xT = (hit.point.x - vertices [xStep -1].x) / (vertices [xStep].x - vertices [xStep - 1].x);
-			float zT = (hit.point.z - vertices [xStep + (vy * (zStep -1))].z) / (vertices [xStep + (vy * zStep)].z - vertices [xStep + (vy * (zStep -1))].z);
+			float zT = (hit.point.z - vertices [xStep + (vx * (zStep -1))].z) / (vertices [xStep + (vx * zStep)].z - vertices [xStep + (vx * (zStep -1))].z);
 	
 			LerpGridHeight (xT, zT, xStep, zStep);
 
@@ -1241,6 +1242,9 @@ public class GridRenderer3D : GridRenderer {
 		
 			for (int j = 0; j < selected.Count; j++) {
 				int index = selected [j];
+				if (locked [index]) {
+					continue;
+				}
 
 			    doMathDelegate(ref heightValues[index], commandValueRaw, index);
 
@@ -1268,10 +1272,10 @@ public class GridRenderer3D : GridRenderer {
 				zLineRenderers[drag.y].SetPosition(drag.x,linePos);
 
 
-				SetTextMeshHeight (zAxisLabel1, (vertices [(vx - 1) * vy].y + vertices [0].y) * 0.5f);
+				SetTextMeshHeight (zAxisLabel1, (vertices [(vy - 1) * vx].y + vertices [0].y) * 0.5f);
 				SetTextMeshHeight (zAxisLabel2, (vertices [vx - 1].y + vertices [vx * vy - 1].y) * 0.5f);
 				SetTextMeshHeight (xAxisLabel1, (vertices [vx - 1].y + vertices [0].y) * 0.5f);
-				float yDist = (vertices [(vx - 1) * vy].y + vertices [vx * vy - 1].y) * 0.5f;
+				float yDist = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
 				SetTextMeshHeight (xAxisLabel2, yDist);
 				SetTextMeshHeight (graphLabel, yDist);
 			}
@@ -1470,7 +1474,7 @@ public class GridRenderer3D : GridRenderer {
 
         for (int j = 0; j < vy; j++) {
 
-			int newIndex = index + (vy * j);
+			int newIndex = index + (vx * j);
 
             
 			Drag drag = heightDrag[newIndex];
@@ -1495,7 +1499,7 @@ public class GridRenderer3D : GridRenderer {
 				pos.x = posX - 5;
 				gridHandlesZ [j].transform.position = pos;
 			}
-		} else if (index == vy - 1) {
+		} else if (index == vx - 1) {
 			Vector3 vertexLast = vertices[vertices.Length-1];
 			float axisMidX = ((vertexLast.x + vertices [0].x) * 0.5f);
 			SetTextMeshPosition (xAxisLabel1, axisMidX, xAxisLabel1.transform.position.z);

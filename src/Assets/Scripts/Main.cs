@@ -240,9 +240,8 @@ public class Main : MonoBehaviour
         try
         {
             XmlSerializer XmlSer = new System.Xml.Serialization.XmlSerializer(typeof(TunerConfig));
-            StreamReader fileStream = new StreamReader(GridFlags.appDirectory + "//3DTunerConfig.xml");
-            GridFlags.config = ((TunerConfig)XmlSer.Deserialize(fileStream));
-            fileStream.Close();
+            using (StreamReader fileStream = new StreamReader(GridFlags.appDirectory + "//3DTunerConfig.xml"))
+                GridFlags.config = ((TunerConfig)XmlSer.Deserialize(fileStream));
             AugDebug.Log("Config file loaded");
         }
         catch
@@ -333,11 +332,13 @@ public class Main : MonoBehaviour
         #region UDP_Stuff
         if (newUDPData && GridFlags.dynoInterfaceEnabled)
         {
-            velrotroManager.velroTroLiveDataManager.ProcessDynoDataPacket(lastReceivedUDPPacket, !(velrotroManager.IsConnected()));
+            string packet;
             lock (thisLock)
             {
+                packet = lastReceivedUDPPacket;
                 newUDPData = false;
             }
+            velrotroManager.velroTroLiveDataManager.ProcessDynoDataPacket(packet, !(velrotroManager.IsConnected()));
 
             if (lastDynoPacketTime == 0)
             {

@@ -38,7 +38,7 @@ public class PrefabManager : MonoBehaviour
                 result = recycled[0];
                 recycled.RemoveAt(0);
             }
-            else
+            else if (prefabDict.ContainsKey(prefabName))
             {
                 result = Instantiate(prefabDict[prefabName]);
             }
@@ -73,7 +73,7 @@ public class PrefabManager : MonoBehaviour
                     recycled.RemoveAt(0);
                 }
             }
-            else
+            else if (prefabDict.ContainsKey(prefabName))
             {
                 result = Instantiate(prefabDict[prefabName]).GetComponent<T>();
             }

@@ -10,9 +10,9 @@ public static class XMLHelper
 {
 	public static bool SaveXML(string filename)
 	{
-		string[] filenameChunks = filename.Split('.');
+		string filenameBase = Path.ChangeExtension(filename, null);
 
-		var writer = XmlWriter.Create("XML/"+filenameChunks[0]+".xml");
+		var writer = XmlWriter.Create("XML/"+filenameBase+".xml");
 
 		writer.WriteStartDocument();
 
@@ -76,8 +76,8 @@ public static class XMLHelper
 	{
 		XmlDocument xmlDocument = new XmlDocument();
 		xmlDocument.XmlResolver = null;
-		string[] filenameChunks = filename.Split('.');
-		string path = "XML/"+filenameChunks[0]+".xml";
+		string filenameBase = Path.ChangeExtension(filename, null);
+		string path = "XML/"+filenameBase+".xml";
 
 		if (!File.Exists(path))
 		{

@@ -116,7 +116,7 @@ public class VelrotroConfigDataHandler
         {
             XmlSerializer serializer = new XmlSerializer(typeof(ConfigurationDataLayout_005));
             FileStream myFileStream = new FileStream(filename, FileMode.Open);
-            XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
+            XmlReaderSettings readerSettings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null, CloseInput = true };
             using (XmlReader reader = XmlReader.Create(myFileStream, readerSettings))
                 newConfigData = (ConfigurationDataLayout_005)serializer.Deserialize(reader);
             myFileStream.Close();

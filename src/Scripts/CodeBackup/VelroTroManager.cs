@@ -171,6 +171,7 @@ public class VelroTroManager : MonoBehaviour
 		}
 		catch(Exception)
 		{
+			Glue.ErrorMessage("WARNING: CSV logging failure.");
 		}
 	}
 	
@@ -351,11 +352,12 @@ public class VelroTroManager : MonoBehaviour
 	
 	void CheckCommunicationDeviceForVelroTro(object data)
 	{
+		VelroTroInterface	tester = null;
 		try
 		{
 
 			AugDebug.Log("Searching for VelroTro on device: " + data);
-			VelroTroInterface	tester = new VelroTroInterface(data.ToString(), 19200);
+			tester = new VelroTroInterface(data.ToString(), 19200);
 			
 			while(tester.SerialPortError == false && tester.ECUDataReceived == false)
 			{
@@ -404,6 +406,10 @@ public class VelroTroManager : MonoBehaviour
 		}
 		finally
 		{
+			if(tester != null && tester != velroTroInterface)
+			{
+				tester.CloseSerialPort();
+			}
 			AugDebug.Log("Thread " + data + "says - Bye!");
 		}
 	}

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
@@ -61,8 +62,8 @@ public class Dial : GridUI.GameWindow
         data += dynamicMinMaxMode.ToString() + ",";
         data += alarmEnabled.ToString() + ",";
         data += showGraph.ToString() + ",";
-        data += alarmMin.ToString() + ",";
-        data += alarmMax.ToString() + ",";
+        data += alarmMin.ToString(CultureInfo.InvariantCulture) + ",";
+        data += alarmMax.ToString(CultureInfo.InvariantCulture) + ",";
 
         data += streamIndex.ToString();
         wsd.windowData = data;
@@ -83,8 +84,8 @@ public class Dial : GridUI.GameWindow
             bool.TryParse(data[startIndex++], out dynamicMinMaxMode);
             bool.TryParse(data[startIndex++], out alarmEnabled);
             bool.TryParse(data[startIndex++], out showGraph);
-            float.TryParse(data[startIndex++], out alarmMin);
-            float.TryParse(data[startIndex++], out alarmMax);
+            float.TryParse(data[startIndex++], NumberStyles.Float, CultureInfo.InvariantCulture, out alarmMin);
+            float.TryParse(data[startIndex++], NumberStyles.Float, CultureInfo.InvariantCulture, out alarmMax);
             int index;
             if (int.TryParse(data[startIndex++], out index))
             {
@@ -124,6 +125,7 @@ public class Dial : GridUI.GameWindow
         dynamicMinMaxToggle.onValueChanged.AddListener(SetDynamicMinMax);
         graphToggle.onValueChanged.RemoveAllListeners();
         graphToggle.isOn = showGraph;
+        ShowGraph(showGraph);
         graphToggle.onValueChanged.AddListener(ShowGraph);
         setButton.onClick.RemoveAllListeners();
         setButton.onClick.AddListener(SetAlarmMinMax);
@@ -281,6 +283,7 @@ public class Dial : GridUI.GameWindow
     }
     private void ShowGraph(bool showing)
     {
+        showGraph = showing;
         graphParent.SetActive(showing);
     }
     private void SetAlarm(bool isSet)
@@ -296,8 +299,8 @@ public class Dial : GridUI.GameWindow
 
     private void AlarmMinChanged(string text)
     {
-        ushort newValue;
-        if(UInt16.TryParse(text, out newValue)&& newValue == alarmMin)
+        float newValue;
+        if(float.TryParse(text, out newValue)&& newValue == alarmMin)
         {
             minBackground.color = Color.white;
         }
@@ -309,8 +312,8 @@ public class Dial : GridUI.GameWindow
 
     private void AlarmMaxChanged(string text)
     {
-        ushort newValue;
-        if (UInt16.TryParse(text, out newValue) && newValue == alarmMax)
+        float newValue;
+        if (float.TryParse(text, out newValue) && newValue == alarmMax)
         {
             maxBackground.color = Color.white;
         }

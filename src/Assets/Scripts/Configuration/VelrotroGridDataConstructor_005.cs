@@ -684,7 +684,7 @@ public static class VelrotroGridDataConstructor_005  {
         }
         for (int i = 0; i < GD.xStepArrayHumanReadable.Length; i++)
         {
-            GD.xStepArrayHumanReadable[i] = i / 87;
+            GD.xStepArrayHumanReadable[i] = i / 87f;
         }
         for (int i = 0; i < GD.zStepArrayHumanReadable.Length; i++)
         {

@@ -46,11 +46,13 @@ namespace GridUI
 			if (width <= 0) width = 256;
 			if (height <= 0) height = 256;
 
+			if (cameraTexture != null) Destroy(cameraTexture);
 			cameraTexture = new Texture2D(width, height, TextureFormat.ARGB32, false);
 			image.texture = cameraTexture;
 
 			renderRect = new Rect(0, 0, width, height);
 
+			if (renderTexture != null) renderTexture.Release();
 			renderTexture = new RenderTexture(width, height, 24);
 			orthoCamera.targetTexture = renderTexture;
 		}

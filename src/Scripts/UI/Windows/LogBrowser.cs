@@ -2,6 +2,7 @@ using GridUI;
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
@@ -64,12 +65,12 @@ public class LogBrowser : GameWindow
         string[] data = windowSaveData.windowData.Split(',');
         int i = 0;
         bool.TryParse(data[i++], out dynamicMinMaxMode);
-        float.TryParse(data[i++], out zoomScale);
+        float.TryParse(data[i++], NumberStyles.Float, CultureInfo.InvariantCulture, out zoomScale);
         Init();
 
         VelroTroLiveDataManager dataManager = VelroTroManager.instance.velroTroLiveDataManager;
 
-        for (int j = 0; j < data.Length; j++)
+        for (int j = 0; i + j < data.Length; j++)
         {
             if(j < liveDataStream.Length)
             {
@@ -110,7 +111,7 @@ public class LogBrowser : GameWindow
         string saveData = ret.windowData;
         saveData += dynamicMinMaxMode.ToString();
         saveData += seperator;
-        saveData += zoomScale.ToString();
+        saveData += zoomScale.ToString(CultureInfo.InvariantCulture);
         saveData += seperator;
         foreach (VelroTroLiveDataStream stream in liveDataStream)
         {
@@ -270,8 +271,8 @@ public class LogBrowser : GameWindow
                         continue;
                     }
 
-                    int index = 0;
-                    for (int j = 0; j < liveDataStream[i].streamItems.Count; j++)
+                    int index = 1;
+                    for (int j = 1; j < liveDataStream[i].streamItems.Count; j++)
                     {
                         if (liveDataStream[i].streamItems[j].timeFromStartMs >= previewTime)
                         {

@@ -150,7 +150,7 @@ public class LogViewer : MonoBehaviour
         dropdown.AddOptions(options);
 
         dropdown.onValueChanged.RemoveAllListeners();
-        dropdown.value = channelIndex;
+        dropdown.value = 0;
         dropdown.onValueChanged.AddListener((i) => { ChangeStream(i, channelIndex); });
     }
 

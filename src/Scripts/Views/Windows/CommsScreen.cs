@@ -100,8 +100,7 @@ namespace GridUI
             }
             else
             {
-                string[] ports = SerialPort.GetPortNames();
-                editorSave.commPort = ports[index-1];
+                editorSave.commPort = comDropdown.options[index].text;
             }
 
             Glue.SetComPort(editorSave.commPort);

@@ -168,7 +168,7 @@ public class VelroTroInterface {
 		}
 
 	~VelroTroInterface() {
-		serialPort.Close();
+		serialPort?.Close();
 		}
 
 	public void ProcessIncomingData( VelroTroLiveDataManager liveDataManager ) {

@@ -272,6 +272,7 @@ public class GridRenderer2D : GridRenderer
         if (vx != heightValues.Length)
         {
             AugDebug.Log("The length of x step array does not match the number of points in the height values array.");
+            gridData = null;
             return;
         }
 
@@ -885,6 +886,10 @@ public class GridRenderer2D : GridRenderer
             for (int i = 0; i < selected.Count; i++)
             {
                 int index = selected[i];
+                if(locked[index])
+                {
+                    continue;
+                }
 
                 math(ref heightValues[index], valueUse, index);
 
@@ -999,10 +1004,13 @@ public class GridRenderer2D : GridRenderer
             float minGapf = xRange > 0 ? MinGapConst / (extremeMaxX - extremeMinX) : 1;
             float percent = xRange > 0 ? ((float)(newXStep - gridData.minXStepRaw)) / xRange : 0;
 
+            //Where the x steps decrease from left to right, the upper bound is the left neighbour and the position is mirrored
+            bool inverted = xStepArray[0] > xStepArray[xStepArray.Length - 1];
+
             //Check upper bounds
-            if (index < xStepArray.Length - 1)
+            if (inverted ? index > 0 : index < xStepArray.Length - 1)
             {
-                float upperValue = xRange > 0 ? ((float)(xStepArray[index + 1] - gridData.minXStepRaw)) / xRange : 0;
+                float upperValue = xRange > 0 ? ((float)(xStepArray[inverted ? index - 1 : index + 1] - gridData.minXStepRaw)) / xRange : 0;
                 if (percent > upperValue - minGapf)
                 {
                     percent = upperValue - minGapf;
@@ -1011,9 +1019,9 @@ public class GridRenderer2D : GridRenderer
             }
 
             //Check lower bounds
-            if (index > 0)
+            if (inverted ? index < xStepArray.Length - 1 : index > 0)
             {
-                float lowerValue = xRange > 0 ? ((float)(xStepArray[index - 1] - gridData.minXStepRaw)) / xRange : 0;
+                float lowerValue = xRange > 0 ? ((float)(xStepArray[inverted ? index + 1 : index - 1] - gridData.minXStepRaw)) / xRange : 0;
                 if (percent < lowerValue + minGapf)
                 {
                     percent = lowerValue + minGapf;
@@ -1021,7 +1029,7 @@ public class GridRenderer2D : GridRenderer
                 }
             }
 
-            float newPosX = extremeMinX + percent * (extremeMaxX - extremeMinX);
+            float newPosX = extremeMinX + (inverted ? 1 - percent : percent) * (extremeMaxX - extremeMinX);
 
             Vector3 temp = d.transform.position;
             temp.x = newPosX;

@@ -59,7 +59,7 @@ public class GridManager : MonoBehaviour
     {
         AugDebug.Log("Gridmanager: Loading config");
 	    List<GridData> gridDatas = velrotroManager.GetGridData();
-        AugDebug.Log("Gridmanager: " + gridDatas.Count + " grids");
+        AugDebug.Log("Gridmanager: " + (gridDatas != null ? gridDatas.Count : 0) + " grids");
 
         ReleaseGridData();
         RemoveAllGrids();

@@ -52,7 +52,10 @@ public class MenuManager : MonoBehaviour
     {
         //one grid entry per loaded grid, the shown one chosen; each mode toggle shows its mode
         List<GridData> grids = GridManager.instance.grids;
-        if (menu.gridDropdown.options.Count != grids.Count)
+        bool namesChanged = menu.gridDropdown.options.Count != grids.Count;
+        for (int i = 0; !namesChanged && i < grids.Count; i++)
+            namesChanged = menu.gridDropdown.options[i].text != grids[i].gridName;
+        if (namesChanged)
         {
             menu.gridDropdown.ClearOptions();
             menu.gridDropdown.AddOptions(grids.ConvertAll(grid => grid.gridName));
@@ -75,6 +78,8 @@ public class MenuManager : MonoBehaviour
 
         GameSave gameSave = GameSave.Create();
         EditorSaveData editorSaveData = gameSave.Load<EditorSaveData>(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json");
+        if (editorSaveData == null)
+            return;
         editorSaveData.labelAllPoints = GridFlags.labelAllPoints;
         gameSave.Save(string.Format("Config/{0}", GridFlags.TunerVersion), "Editor.json", editorSaveData);
     }

@@ -67,7 +67,7 @@ namespace GridUI
             		{
             			varsDict[tab] = new List<int>();
 
-                        if(string.IsNullOrEmpty(currentTab))
+                        if(string.IsNullOrEmpty(currentTab) || !System.Array.Exists(ecuInfo, info => info.tab == currentTab))
                         {
                             currentTab = tab;
                         }

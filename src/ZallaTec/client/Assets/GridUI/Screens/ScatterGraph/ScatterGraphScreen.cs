@@ -107,6 +107,11 @@ namespace GridUI
             widthCorrected = width - stampTexture.width;
             heightCorrected = height - stampTexture.height;
 
+            if (renderTexture != null)
+            {
+                renderTexture.Release();
+            }
+
             renderTexture = new RenderTexture(width, height, 24, RenderTextureFormat.ARGB32);
             image.texture = renderTexture;
 
