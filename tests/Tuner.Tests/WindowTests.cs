@@ -489,6 +489,7 @@ public class WindowTests
     {
         using (Tuner tuner = new Tuner())
         {
+            CultureInfo culture = CultureInfo.CurrentCulture;
             CultureInfo.CurrentCulture = new CultureInfo("de-DE");     //a comma for the decimal point
             WriteConfig(tuner, "ecu.augee", EcuConfig(tuner));
             tuner.Start();
@@ -535,7 +536,7 @@ public class WindowTests
             Assert.True(Commands.Find("Canvas/Windows/LogBrowser").activeSelf);
             Assert.Contains("<Coolant Temperature>", tuner.Do("show LogBrowser/streamDropdowns1"));
             Assert.Contains("<None>", tuner.Do("show LogBrowser/streamDropdowns0"));
-            CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
+            CultureInfo.CurrentCulture = culture;
         }
     }
 
