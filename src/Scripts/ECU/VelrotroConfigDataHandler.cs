@@ -61,7 +61,7 @@ public class VelrotroConfigDataHandler
         switch (activeLayoutVersion)
         {
             case 7:
-                return VelrotroInteropServices.StructToBytes(activeConfigData_005);
+                return VelroTroInteropServices.StructToBytes(activeConfigData_005);
         }
 
         return null;      
@@ -244,7 +244,7 @@ public class VelrotroConfigDataHandler
                 }
                 try
                 {
-                    File.WriteAllBytes(path, VelrotroInteropServices.StructToBytes(activeConfigData_005));
+                    File.WriteAllBytes(path, VelroTroInteropServices.StructToBytes(activeConfigData_005));
                     Glue.ConfigSavedToDisk();
                 }
                 catch
