@@ -88,8 +88,7 @@ public class Main : MonoBehaviour
                 {
                     lock (thisLock)
                     {
-                        string text = Encoding.UTF8.GetString(data);
-                        lastReceivedUDPPacket = text;
+                        lastReceivedUDPPacket = Encoding.UTF8.GetString(data);
                         newUDPData = true;
                         GridFlags.UDPPackets++;
                     }
@@ -228,8 +227,7 @@ public class Main : MonoBehaviour
         if(UDPRunning == 1)
             AugDebug.Log("UDP Running");
 
-        AudioSource[] audioSources = GetComponents<AudioSource>();
-        mDynoSource = audioSources[0];
+        mDynoSource = GetComponents<AudioSource>()[0];
         mDynoAudio = Resources.Load("rollin") as AudioClip;
         mDynoSource.clip = mDynoAudio;
         mDynoSource.Stop();

@@ -11,7 +11,7 @@ public class VelroTroEngineSimulator_001
     //
     //Internal vars
     //
-    byte clnt;
+    byte analogueCounter;
 
     public VelroTroEngineSimulator_001()
     {
@@ -70,7 +70,7 @@ public class VelroTroEngineSimulator_001
         packet.errorFlags = 32423;
 
         for(int i = 0; i < 8; i++)
-            packet.analogue_values[i] = clnt++;
+            packet.analogue_values[i] = analogueCounter++;
 
         return packet;
     }

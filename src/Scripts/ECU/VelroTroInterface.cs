@@ -264,9 +264,7 @@ public class VelroTroInterface {
 				byte[] lrcBytes = new byte[ commandHeader.packetHeader.packetSize - Marshal.SizeOf( commandHeader.packetHeader.crcHeader ) ];
 				System.Array.Copy( serialRxBuffer, Marshal.SizeOf( commandHeader.packetHeader.crcHeader ), lrcBytes, 0, lrcBytes.Length );
 
-				ushort rxLRCCompare = VelroTroInteropServices.CalculateLRC( lrcBytes );
-
-				rxLRC = rxLRCCompare;
+				rxLRC = VelroTroInteropServices.CalculateLRC( lrcBytes );
 				rxLRCReceived = commandHeader.packetHeader.crcHeader.crc16;
 				if( rxLRC != commandHeader.packetHeader.crcHeader.crc16 ) {
 					serialPortError = true;
@@ -284,15 +282,15 @@ public class VelroTroInterface {
 					}
 
 				ecuProcessingCommand = false;
-				if( commandHeader.commandByte == (byte)255 ) {
+				if( commandHeader.commandByte == (byte)USARTCommandTypes.USARTCommand_CRCFailure ) {
 
-					byte[] misBytes = new byte[ (int)commandHeader.packetHeader.packetSize ];
+					byte[] crcFailureBytes = new byte[ commandHeader.packetHeader.packetSize ];
 
-					System.Array.Copy( serialRxBuffer, misBytes, (int)commandHeader.packetHeader.packetSize );
+					System.Array.Copy( serialRxBuffer, crcFailureBytes, commandHeader.packetHeader.packetSize );
 
-					USARTWriteToRamHeader_001 mis = (USARTWriteToRamHeader_001)VelroTroInteropServices.BytesToStruct( misBytes, typeof( USARTWriteToRamHeader_001 ) );
-					crcECUFailBytesReceived = mis.count;
-					crcECUFailValue = mis.startByte;
+					USARTWriteToRamHeader_001 crcFailure = (USARTWriteToRamHeader_001)VelroTroInteropServices.BytesToStruct( crcFailureBytes, typeof( USARTWriteToRamHeader_001 ) );
+					crcECUFailBytesReceived = crcFailure.count;
+					crcECUFailValue = crcFailure.startByte;
 
 					serialPortError = true;
 					AugDebug.Log( "Data integrity failed 2 on port " + serialPortName );
@@ -385,9 +383,9 @@ public class VelroTroInterface {
 
 				if( commandHeader.commandByte == (byte)USARTCommandTypes.SetRAM ) {
 
-					byte[] misBytes = new byte[ Marshal.SizeOf( writeToRamHeader ) ];
-					System.Array.Copy( serialTxPacket, misBytes, misBytes.Length );
-					writeToRamHeader = (USARTWriteToRamHeader_001)VelroTroInteropServices.BytesToStruct( misBytes, typeof( USARTWriteToRamHeader_001 ) );
+					byte[] writeToRamBytes = new byte[ Marshal.SizeOf( writeToRamHeader ) ];
+					System.Array.Copy( serialTxPacket, writeToRamBytes, writeToRamBytes.Length );
+					writeToRamHeader = (USARTWriteToRamHeader_001)VelroTroInteropServices.BytesToStruct( writeToRamBytes, typeof( USARTWriteToRamHeader_001 ) );
 
 					//Copy the sent bytes to the EEPROM buffer.
 					Array.Copy( serialTxPacket, Marshal.SizeOf( writeToRamHeader ), eeprom, writeToRamHeader.startByte, writeToRamHeader.count );
@@ -464,10 +462,10 @@ public class VelroTroInterface {
 
 		
 
-		byte[] lrbBytes = new byte[ sendData.Length - Marshal.SizeOf( commandHeader.packetHeader.crcHeader ) ];
-		Array.Copy( sendData, Marshal.SizeOf( commandHeader.packetHeader.crcHeader ), lrbBytes, 0, lrbBytes.Length );
+		byte[] lrcBytes = new byte[ sendData.Length - Marshal.SizeOf( commandHeader.packetHeader.crcHeader ) ];
+		Array.Copy( sendData, Marshal.SizeOf( commandHeader.packetHeader.crcHeader ), lrcBytes, 0, lrcBytes.Length );
 
-		ushort lrc = VelroTroInteropServices.CalculateLRC( lrbBytes );
+		ushort lrc = VelroTroInteropServices.CalculateLRC( lrcBytes );
 		txLRC = lrc;
 
 
@@ -577,28 +575,28 @@ public class VelroTroInterface {
 			}
 
 		newEEPROMtoSend = _newEEPROMtoSend;
-		byte[] oe = newEEPROMtoSend;
+		byte[] newEEPROM = newEEPROMtoSend;
 
-		int startLRC = 0;
-		int countLRC = 0;
-		bool foundLRC = false;
-		bool anyLRC = false;
+		int firstChangedByte = 0;
+		int lastChangedByte = 0;
+		bool foundChange = false;
+		bool anyChange = false;
 
 		USARTWriteToRamHeader_001 usartWrite = new USARTWriteToRamHeader_001();
 
 		//This for loop aims to find if there's any data that differs between the EEPROM and updated data.
-		for( int e = 0; e < oe.Length; e++ ) {
-			if( eeprom[ e ] != oe[ e ] ) {
-				if( !foundLRC ) { //only the first difference sets the start, anyLRC will be true if ANYTHING has changed.
-					startLRC = e;
-					foundLRC = true;
+		for( int e = 0; e < newEEPROM.Length; e++ ) {
+			if( eeprom[ e ] != newEEPROM[ e ] ) {
+				if( !foundChange ) { //only the first difference sets the start, anyChange will be true if ANYTHING has changed.
+					firstChangedByte = e;
+					foundChange = true;
 					}
-				countLRC = e;
-				anyLRC = true;
+				lastChangedByte = e;
+				anyChange = true;
 				}
 			}
 
-		if( !anyLRC ) {
+		if( !anyChange ) {
 			if( !updatingConfigData ) //if we're updating configuration data (applying changes) then need this second instance of NoChange...
 			{
 				Glue.NoChangeToConfigData();
@@ -615,7 +613,7 @@ public class VelroTroInterface {
         AugDebug.Log("EEPROM Changed. Updating.");
         GridFlags.syncedWithECU = false;
 
-        int count = countLRC - startLRC + 1;
+        int count = lastChangedByte - firstChangedByte + 1;
 		if( count > 256 - Marshal.SizeOf( usartWrite ) ) { //if the total ammount of data is greater than 256 bytes + size of writeRAM then we're only going to send to the max serial limit.
 			count = 256 - Marshal.SizeOf( usartWrite );
 			}
@@ -624,13 +622,13 @@ public class VelroTroInterface {
 		usartWrite.commandHeader.packetHeader.crcHeader.startZeroByte = 0;
 		usartWrite.commandHeader.packetHeader.packetSize = (ushort)data.Length;
 		usartWrite.commandHeader.commandByte = (byte)USARTCommandTypes.SetRAM; //send a write to RAM command
-		usartWrite.startByte = (ushort)startLRC;
+		usartWrite.startByte = (ushort)firstChangedByte;
 		usartWrite.count = (ushort)count;
 
 		byte[] packHeader = VelroTroInteropServices.StructToBytes( usartWrite );
 
 		Array.Copy( packHeader, 0, data, 0, packHeader.Length );
-		Array.Copy( oe, startLRC, data, packHeader.Length, count );
+		Array.Copy( newEEPROM, firstChangedByte, data, packHeader.Length, count );
 
 		if( SendPacket( data ) ) {
 			updatingConfigData = true;

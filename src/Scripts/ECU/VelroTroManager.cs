@@ -450,8 +450,7 @@ public class VelroTroManager : MonoBehaviour
 					"\nFirmware: " + velroTroInterface.ECUDataPacket.codeVersion +
 					"\nCode Tree: " + velroTroInterface.ECUDataPacket.codeTree +
 					"\nConfig layout version: " + velroTroInterface.ECUDataPacket.configDataLayout);
-				USARTECUDataPacket_001 dataPacket = velroTroInterface.ECUDataPacket;
-				Glue.SetECUFirmwareComPort(dataPacket.codeVersion.ToString(),velroTroInterface.serialPortNamePublic);
+				Glue.SetECUFirmwareComPort(velroTroInterface.ECUDataPacket.codeVersion.ToString(),velroTroInterface.serialPortNamePublic);
 				if(velroTroConfigDataHandler.ECUFirmwareIsSupported(velroTroInterface.ECUDataPacket.codeVersion,
 					velroTroInterface.ECUDataPacket.codeTree,
 					velroTroInterface.ECUDataPacket.configDataLayout))
@@ -471,17 +470,17 @@ public class VelroTroManager : MonoBehaviour
 			
 			if(isSearching && searchThreads != null)
 			{
-				bool stillSearching = true;
+				bool searchFinished = true;
 				
 				foreach(Thread thread in searchThreads)
 				{
 					if(thread.IsAlive)
 					{
-						stillSearching = false;
+						searchFinished = false;
 					}
 				}
 				
-				if(stillSearching)
+				if(searchFinished)
 				{
 					isSearching = false;
 					lastSearchTime = Time.realtimeSinceStartup;

@@ -69,7 +69,7 @@ public static class VelroTroRawValueConverter_001
 			float teethPerRevolution = 0;
 			
 			teethPerRevolution = VelroTroManager.instance.velroTroConfigDataHandler.GetTeethPerRevolution();
-			return (float)Math.Round((rawValue * ((float)(360f/teethPerRevolution)/16f) ),2);
+			return (float)Math.Round((rawValue * ((360f/teethPerRevolution)/16f) ),2);
 		}
 		catch(Exception)
 		{

@@ -25,7 +25,7 @@ public class VelrotroConfigDataHandler
 
     public string[] GetFaultList()
     {
-        string configVersion = (string)GridFlags.ECUConfigDataLayoutVersion;
+        string configVersion = GridFlags.ECUConfigDataLayoutVersion;
 
         switch(configVersion)
         {
@@ -43,7 +43,7 @@ public class VelrotroConfigDataHandler
         for(int i = 0; i < newEEPROM.Length; i++)
             newBytes[i] = newEEPROM[i];
 
-        string configVersion = (string)GridFlags.ECUConfigDataLayoutVersion;
+        string configVersion = GridFlags.ECUConfigDataLayoutVersion;
 
         switch (configVersion)
         {
@@ -87,10 +87,10 @@ public class VelrotroConfigDataHandler
                     AugDebug.Log("The config layout value in the retreved config does not match the VelroTro firmware version.");
                     Glue.AddMessage("The config layout value in the retreved config does not match the VelroTro firmware version. Contact Contoso Engineering for support.", "OK");
                 }
-                List<GridData> newGrids1 = VelrotroGridDataConstructor_005.BuildTuningDataFromConfigData(activeConfigData_005);
+                List<GridData> newGrids = VelrotroGridDataConstructor_005.BuildTuningDataFromConfigData(activeConfigData_005);
 
                 //Build the new grids on the window
-                foreach (GridData newGrid in newGrids1)
+                foreach (GridData newGrid in newGrids)
                 {
                     //Copy new grid into active grid list
                     activeDataGridList.Add(newGrid);                 
