@@ -92,8 +92,7 @@ public class GridRenderer3D : GridRenderer {
             if (dragSelect){
                 int hit = RayCastNearestPoint();
                 if (hit > -1) {
-                    int[] pArr = {hit};
-                    lastPoints = pArr;
+                    lastPoints = new int[] {hit};
                 }
                 dragSelect = false;
                 ApplySelection(SortHoverArea());
@@ -174,9 +173,9 @@ public class GridRenderer3D : GridRenderer {
 					SetTextMeshHeight (zAxisLabel1, (vertices [(vy - 1) * vx].y + vertices [0].y) * 0.5f);
 					SetTextMeshHeight (zAxisLabel2, (vertices [vx - 1].y + vertices [vx * vy - 1].y) * 0.5f);
 					SetTextMeshHeight (xAxisLabel1, (vertices [vx - 1].y + vertices [0].y) * 0.5f);
-					float yDist = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
-					SetTextMeshHeight (xAxisLabel2, yDist);
-					SetTextMeshHeight (graphLabel, yDist);
+					float gridHeightMid = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
+					SetTextMeshHeight (xAxisLabel2, gridHeightMid);
+					SetTextMeshHeight (graphLabel, gridHeightMid);
 				}
 
 			}
@@ -240,8 +239,7 @@ public class GridRenderer3D : GridRenderer {
 
 				SelectArray(SortHoverArea(),SelectionType.Clear);
 					
-			    int[] lastPArr = {hit};
-			    lastPoints = lastPArr;	
+			    lastPoints = new int[] {hit};	
 				SelectArray(SortHoverArea(),SelectionType.Over);
 			
 			}
@@ -250,13 +248,11 @@ public class GridRenderer3D : GridRenderer {
 			int hit = RayCastNearestPoint();
 
 			if (oldQuad > -1) {
-                int[] quadsPArr = {oldQuad};
-                SelectArray (quadsPArr,SelectionType.Clear);
+                SelectArray (new int[] {oldQuad},SelectionType.Clear);
 			}
 
 			if (hit > -1) {
-			    int[] quadsPArr = {hit};
-                SelectArray(quadsPArr, SelectionType.Over);
+                SelectArray(new int[] {hit}, SelectionType.Over);
 				oldQuad = hit;
 			}
 		}
@@ -271,7 +267,7 @@ public class GridRenderer3D : GridRenderer {
 			Vector3 mousePos = Input.mousePosition;
 			for (int i = 0; i < vx; i++) {
 
-				float dist = Vector2.Distance ((Vector2)Camera.main.WorldToScreenPoint (gridHandlesX [i].transform.position), (Vector2)mousePos);
+				float dist = Vector2.Distance (Camera.main.WorldToScreenPoint (gridHandlesX [i].transform.position), mousePos);
 				if (dist < 100) {
 					if (dist < mouseXDist) {
 						mouseXIndex = i;
@@ -283,7 +279,7 @@ public class GridRenderer3D : GridRenderer {
 			int mouseZIndex = -1;
 			float mouseZDist = 100000;
 			for (int i = 0; i < vx; i++) {
-				float dist = Vector2.Distance ((Vector2)Camera.main.WorldToScreenPoint (gridHandlesZ [i].transform.position), (Vector2)mousePos);
+				float dist = Vector2.Distance (Camera.main.WorldToScreenPoint (gridHandlesZ [i].transform.position), mousePos);
 				if (dist < 100) {
 					if (dist < mouseZDist) {
 						mouseZIndex = i;
@@ -440,7 +436,7 @@ public class GridRenderer3D : GridRenderer {
 		            posZ = -gridHeight / 2 + ((zStepArray[j] - zStepArray[0]) * zMul);
 		        }
 		        float posY =
-		            ((float) ((heightValues[index] - data.minDataPointValueRaw)/(float) (data.maxDataPointValueRaw - data.minDataPointValueRaw))*20f - 10f);
+		            (((heightValues[index] - data.minDataPointValueRaw)/(float) (data.maxDataPointValueRaw - data.minDataPointValueRaw))*20f - 10f);
 
 
 		        vertices[index] = new Vector3(posX, posY, posZ);
@@ -484,7 +480,7 @@ public class GridRenderer3D : GridRenderer {
 		float axisZ = zStepArray [zStepArray.Length - 1] - zStepArray [0];
 		float zMul2 = gridHeight / axisZ;
 
-		float axisZone = data.minZStepRaw - zStepArray [0];
+		float axisZOne = data.minZStepRaw - zStepArray [0];
 		float axisZtwo = data.maxZStepRaw - zStepArray [zStepArray.Length - 1];
 
 		float bordZ = -gridHeight / 2;
@@ -492,7 +488,7 @@ public class GridRenderer3D : GridRenderer {
 		gridMinZ = bordZ;
 		gridMaxZ = bordZ+gridHeight;
 
-		extremeMinZ = gridMinZ + axisZone * zMul2;
+		extremeMinZ = gridMinZ + axisZOne * zMul2;
 		extremeMaxZ = gridMaxZ + axisZtwo * zMul2;
 
 		// X BOUNDS STUFF
@@ -670,8 +666,7 @@ public class GridRenderer3D : GridRenderer {
 
 		if (GridFlags.gridManipMode) {
 			if (oldQuad > -1) {
-				int[] oldQuadArray = { oldQuad };
-				SelectArray (oldQuadArray, SelectionType.Clear);
+				SelectArray (new int[] { oldQuad }, SelectionType.Clear);
 			}
 
 			gridHandlesX = new DragAxisX[vx];
@@ -765,8 +760,7 @@ public class GridRenderer3D : GridRenderer {
 	    if (isSelected) {
 	        firstPoints = new []{xStep};
 	        lastPoints = new []{xStep + vx*(vy-1)};
-            int[] hoverIndexes = SortHoverArea();
-            ApplySelection(hoverIndexes);
+            ApplySelection(SortHoverArea());
         }
     }
 
@@ -777,8 +771,7 @@ public class GridRenderer3D : GridRenderer {
         {
             firstPoints = new[] {zStep*vx};
             lastPoints = new[] {zStep*vx + (vx - 1)};
-            int[] hoverIndexes = SortHoverArea();
-            ApplySelection(hoverIndexes);
+            ApplySelection(SortHoverArea());
         }
     }
 
@@ -996,8 +989,8 @@ public class GridRenderer3D : GridRenderer {
 			z = zStepArray [j];
 		}
 
-		float xT = (float)(x - xStepArray [i - 1]) / (float)(xStepArray [i] - xStepArray [i - 1]);
-		float zT = (float)(z - zStepArray [j - 1]) / (float)(zStepArray [j] - zStepArray [j - 1]);
+		float xT = (x - xStepArray [i - 1]) / (xStepArray [i] - xStepArray [i - 1]);
+		float zT = (z - zStepArray [j - 1]) / (zStepArray [j] - zStepArray [j - 1]);
 
 		LerpGridHeight (xT, zT, i, j);
 
@@ -1275,9 +1268,9 @@ public class GridRenderer3D : GridRenderer {
 				SetTextMeshHeight (zAxisLabel1, (vertices [(vy - 1) * vx].y + vertices [0].y) * 0.5f);
 				SetTextMeshHeight (zAxisLabel2, (vertices [vx - 1].y + vertices [vx * vy - 1].y) * 0.5f);
 				SetTextMeshHeight (xAxisLabel1, (vertices [vx - 1].y + vertices [0].y) * 0.5f);
-				float yDist = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
-				SetTextMeshHeight (xAxisLabel2, yDist);
-				SetTextMeshHeight (graphLabel, yDist);
+				float gridHeightMid = (vertices [(vy - 1) * vx].y + vertices [vx * vy - 1].y) * 0.5f;
+				SetTextMeshHeight (xAxisLabel2, gridHeightMid);
+				SetTextMeshHeight (graphLabel, gridHeightMid);
 			}
 
 		}

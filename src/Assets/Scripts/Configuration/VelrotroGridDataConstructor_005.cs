@@ -61,20 +61,20 @@ public static class VelrotroGridDataConstructor_005  {
         info[20] = new ECUVariableInfo("Idle Valve Afterstart Boost", "raw", false, 0, 100, "Cranking");
         info[21] = new ECUVariableInfo("Idle/Stable Fuel Filter Constant", "beta", false, 0, 20, "Fuel");
         info[22] = new ECUVariableInfo("EGT ADC channel source", "", false, 0, 7, "Sensors");
-        info[23] = new ECUVariableInfo("MAP Sensor Min Value", "mBar", false, Convert.ToInt16(0), Convert.ToInt16(2000), "Sensors");
-        info[24] = new ECUVariableInfo("MAP Sensor Max Value", "mBar", false, Convert.ToInt16(0), Convert.ToInt16(4000), "Sensors");
-        info[25] = new ECUVariableInfo("MAP Sensor Min Offset", "10-bit", false, Convert.ToInt16(0), Convert.ToInt16(1024), "Sensors");
-        info[26] = new ECUVariableInfo("MAP Sensor Max Offset", "10-bit", false, Convert.ToInt16(0), Convert.ToInt16(1024), "Sensors");
-        info[27] = new ECUVariableInfo("MAP Low  Error Filter", "beta", false, Convert.ToInt16(0), Convert.ToInt16(20), "Sensors");
-        info[28] = new ECUVariableInfo("MAP Filter Constant", "", false, Convert.ToInt16(1), Convert.ToInt16(50), "Sensors");
-        info[29] = new ECUVariableInfo("MAP Filter 1500rpm Min Threshold", "mbar", false, Convert.ToInt16(0), Convert.ToInt16(200), "Sensors");
-        info[30] = new ECUVariableInfo("MAP Filter 3000rpm Min Threshold", "mbar", false, Convert.ToInt16(0), Convert.ToInt16(200), "Sensors");
-        info[31] = new ECUVariableInfo("Wideband Min", "AFR * 100", false, Convert.ToInt16(0), Convert.ToInt16(4000), "Sensors");
-        info[32] = new ECUVariableInfo("Wideband Max", "AFR * 100", false, Convert.ToInt16(0), Convert.ToInt16(4000), "Sensors");
-        info[33] = new ECUVariableInfo("Wideband Min Offset", "8-bit", false, Convert.ToInt16(0), Convert.ToInt16(255), "Sensors");
-        info[34] = new ECUVariableInfo("Wideband Max Offset", "8-bit", false, Convert.ToInt16(0), Convert.ToInt16(255), "Sensors");
-        info[35] = new ECUVariableInfo("TPS Closed ADC", "", false, Convert.ToInt16(0), Convert.ToInt16(1024), "Sensors");
-        info[36] = new ECUVariableInfo("TPS Fully Open ADC", "", false, Convert.ToInt16(0), Convert.ToInt16(1024), "Sensors");
+        info[23] = new ECUVariableInfo("MAP Sensor Min Value", "mBar", false, 0, 2000, "Sensors");
+        info[24] = new ECUVariableInfo("MAP Sensor Max Value", "mBar", false, 0, 4000, "Sensors");
+        info[25] = new ECUVariableInfo("MAP Sensor Min Offset", "10-bit", false, 0, 1024, "Sensors");
+        info[26] = new ECUVariableInfo("MAP Sensor Max Offset", "10-bit", false, 0, 1024, "Sensors");
+        info[27] = new ECUVariableInfo("MAP Low  Error Filter", "beta", false, 0, 20, "Sensors");
+        info[28] = new ECUVariableInfo("MAP Filter Constant", "", false, 1, 50, "Sensors");
+        info[29] = new ECUVariableInfo("MAP Filter 1500rpm Min Threshold", "mbar", false, 0, 200, "Sensors");
+        info[30] = new ECUVariableInfo("MAP Filter 3000rpm Min Threshold", "mbar", false, 0, 200, "Sensors");
+        info[31] = new ECUVariableInfo("Wideband Min", "AFR * 100", false, 0, 4000, "Sensors");
+        info[32] = new ECUVariableInfo("Wideband Max", "AFR * 100", false, 0, 4000, "Sensors");
+        info[33] = new ECUVariableInfo("Wideband Min Offset", "8-bit", false, 0, 255, "Sensors");
+        info[34] = new ECUVariableInfo("Wideband Max Offset", "8-bit", false, 0, 255, "Sensors");
+        info[35] = new ECUVariableInfo("TPS Closed ADC", "", false, 0, 1024, "Sensors");
+        info[36] = new ECUVariableInfo("TPS Fully Open ADC", "", false, 0, 1024, "Sensors");
         info[37] = new ECUVariableInfo("Injections/4 Stroke Cycle", "", false, 1, 2, "Fuel");
         info[38] = new ECUVariableInfo("Closed Loop Fueling Enabled", "0/1", false, 0, 1, "Fuel");
         info[39] = new ECUVariableInfo("Closed Loop Fueling Int Gain L", "", false, 0, 500, "Fuel");
@@ -135,7 +135,7 @@ public static class VelrotroGridDataConstructor_005  {
         data.Add(InjectorLinearisation(configData));
         data.Add(DwellTimeConversion(configData));
         data.Add(MinPWMValveDuty(configData));
-        data.Add(BoostTarget(configData));
+        data.Add(BoostSolenoidDuty(configData));
         data.Add(OverBoost(configData));
         data.Add(TargetBoost(configData));
         data.Add(TargetAFR(configData));
@@ -408,7 +408,7 @@ public static class VelrotroGridDataConstructor_005  {
     {
         ushort[] swDataPoints = configData.fuelMap;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.fuelMapSpeedSites;
+        ushort[] swXArray16 = configData.fuelMapSpeedSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = configData.fuelMapLoadSites;
 
@@ -429,13 +429,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(null, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(null, swDataPoints, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(null, swDataPoints, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.BaseFuelTime;
         GD.xStepLiveData = LiveDataTypes.EngineSpeed;
         GD.zStepLiveData = LiveDataTypes.FuelMapLoad;
@@ -470,7 +470,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.ignitionMap;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.ignitionMapSpeedSites;
+        ushort[] swXArray16 = configData.ignitionMapSpeedSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = configData.ignitionMapLoadSites;
 
@@ -491,13 +491,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.BaseIgnitionAdvance;
         GD.xStepLiveData = LiveDataTypes.EngineSpeed;
         GD.zStepLiveData = LiveDataTypes.ManifoldPressure;
@@ -532,7 +532,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.airTemperatureConversionValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.airTemperatureConversionSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -553,13 +553,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, false, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, false, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, false, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, false, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, false, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointHumanReadableArray = new float[dataMax+1];
         GD.xStepArrayHumanReadable = new float[xMax+1];
 
@@ -588,7 +588,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.coolantTemperatureConversionValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.coolantTemperatureConversionSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -609,13 +609,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, false, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, false, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, false, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, false, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, false, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointHumanReadableArray = new float[dataMax+1];
         GD.xStepArrayHumanReadable = new float[xMax+1];
         for (int i = 0; i < GD.dataPointHumanReadableArray.Length; i++)
@@ -642,7 +642,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.startupEnrichmentMap;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.startupEnrichmentRuntimeSites;
+        ushort[] swXArray16 = configData.startupEnrichmentRuntimeSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = configData.startupEnrichmentCoolantTempSites;
 
@@ -663,13 +663,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.StartupEnrichment;
         GD.xStepLiveData = LiveDataTypes.Runtimeraw;
         GD.zStepLiveData = LiveDataTypes.CoolantTemperature;
@@ -704,7 +704,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.batteryVoltageConversionValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.batteryVoltageConversionSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -725,13 +725,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointHumanReadableArray = new float[dataMax+1];
         GD.xStepArrayHumanReadable = new float[xMax+1];
         for (int i = 0; i < GD.dataPointHumanReadableArray.Length; i++)
@@ -758,7 +758,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.injectorDeadTimeValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.injectorDeadTimeSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -779,13 +779,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Injector Dead Time";
         GD.dataPointsValueLabel = "ms";
         GD.xStepLabel = xArrayLabel;
@@ -814,7 +814,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.crankingEnrichmentValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.crankingEnrichmentSites;
+        ushort[] swXArray16 = configData.crankingEnrichmentSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -835,13 +835,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Cranking Fuel Time";
         GD.dataPointsValueLabel = "ms";
         GD.xStepLabel = xArrayLabel;
@@ -870,7 +870,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.targetBoostValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.targetBoostSites;
+        ushort[] swXArray16 = configData.targetBoostSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -891,13 +891,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Manifold Pressure";
         GD.dataPointsValueLabel = "mBar";
         GD.xStepLabel = xArrayLabel;
@@ -927,7 +927,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.injectorLinearSpeedValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.injectorLinearSpeedSites;
+        ushort[] swXArray16 = configData.injectorLinearSpeedSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -948,13 +948,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Pulse Width Scaling";
         GD.dataPointsValueLabel = "%";
         GD.xStepLabel = xArrayLabel;
@@ -979,12 +979,12 @@ public static class VelrotroGridDataConstructor_005  {
         return GD;
     }
 
-    static GridData BoostTarget(ConfigurationDataLayout_005 configData)
+    static GridData BoostSolenoidDuty(ConfigurationDataLayout_005 configData)
     {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.boostSolenoidDutyValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.boostSolenoidDutySites;
+        ushort[] swXArray16 = configData.boostSolenoidDutySites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1005,13 +1005,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Duty Cycle";
         GD.dataPointsValueLabel = "%";
         GD.xStepLabel = xArrayLabel;
@@ -1040,7 +1040,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.overBoostLimitValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.overBoostLimitSites;
+        ushort[] swXArray16 = configData.overBoostLimitSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1061,13 +1061,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Manifold Pressure";
         GD.dataPointsValueLabel = "mBar";
         GD.xStepLabel = xArrayLabel;
@@ -1096,7 +1096,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.transientFuelAccelClampValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.transientFuelAccelClampSites;
+        ushort[] swXArray16 = configData.transientFuelAccelClampSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1118,13 +1118,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Percent Fuel Time";
         GD.dataPointsValueLabel = "%";
         GD.xStepLabel = xArrayLabel;
@@ -1153,7 +1153,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = null;
         ushort[] swDataPoints16 = configData.throttleClosedIgnValues;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.throttleClosedIgnSites;
+        ushort[] swXArray16 = configData.throttleClosedIgnSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1174,13 +1174,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Ignition Advance";
         GD.dataPointsValueLabel = "°";
         GD.xStepLabel = xArrayLabel;
@@ -1209,7 +1209,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.dwellTimeValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.dwellTimeSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1230,13 +1230,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.dataPointsLabel = "Dwell Time";
         GD.dataPointsValueLabel = "ms";
         GD.xStepLabel = xArrayLabel;
@@ -1265,7 +1265,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.fuelAirTempCompensationValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.fuelAirTempCompensationSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1287,13 +1287,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.FuelAirTempCompensation;
         GD.xStepLiveData = LiveDataTypes.AirTemperature;
         GD.dataPointHumanReadableArray = new float[dataMax+1];
@@ -1320,7 +1320,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.chargeTemperatureFactorValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.chargeTemperatureFactorSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1342,13 +1342,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.AirTemperature;
         GD.xStepLiveData = LiveDataTypes.AirFlowApproximation;
         GD.dataPointHumanReadableArray = new float[dataMax+1];
@@ -1375,7 +1375,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.MinPWMDutyValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.minPWMDutySites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1396,13 +1396,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.xStepLiveData = LiveDataTypes.CoolantTemperature;
         GD.dataPointHumanReadableArray = new float[dataMax+1];
         GD.xStepArrayHumanReadable = new float[xMax+1];
@@ -1428,7 +1428,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.crankingIgnitionValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.crankingIgnitionSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1449,13 +1449,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.xStepLiveData = LiveDataTypes.CoolantTemperature;
         GD.dataPointHumanReadableArray = new float[dataMax+1];
         GD.xStepArrayHumanReadable = new float[xMax+1];
@@ -1481,7 +1481,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.ignitionAirTempCompensationValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.ignitionAirTempCompensationSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1503,13 +1503,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.IgnitionAirTempAdvance;
         GD.xStepLiveData = LiveDataTypes.AirTemperature;
         GD.dataPointHumanReadableArray = new float[dataMax+1];
@@ -1536,7 +1536,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.ignitionCoolantTempCompensationValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = configData.ignitionCoolantTempCompensationSites;
-        ushort[] swYArray = null;
+        ushort[] swXArray16 = null;
         byte[] swZArray = null;
         ushort[] swZArray16 = null;
 
@@ -1557,13 +1557,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.IgnitionCoolantTempAdvance;
         GD.xStepLiveData = LiveDataTypes.CoolantTemperature;
         GD.dataPointHumanReadableArray = new float[dataMax+1];
@@ -1590,7 +1590,7 @@ public static class VelrotroGridDataConstructor_005  {
         byte[] swDataPoints = configData.targetAFRValues;
         ushort[] swDataPoints16 = null;
         byte[] swXArray = null;
-        ushort[] swYArray = configData.targetAFRSpeedSites;
+        ushort[] swXArray16 = configData.targetAFRSpeedSites;
         byte[] swZArray = null;
         ushort[] swZArray16 = configData.targetAFRLoadSites;
 
@@ -1611,13 +1611,13 @@ public static class VelrotroGridDataConstructor_005  {
         CheckByteStepsArray(swXArray, xMin, xMax, true, titleName);
         CheckByteStepsArray(swZArray, zMin, zMax, true, titleName);
 
-        CheckUshortStepsArray(swYArray, xMin, xMax, true, titleName);
+        CheckUshortStepsArray(swXArray16, xMin, xMax, true, titleName);
         CheckUshortStepsArray(swZArray16, zMin, zMax, true, titleName);
 
         CheckByteDataPoints(swDataPoints, dataMin, dataMax, titleName);
         CheckUshortDataPoints(swDataPoints16, dataMin, dataMax, titleName);
 
-        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swYArray, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
+        GridData GD = new GridData(swDataPoints, swDataPoints16, swXArray, swXArray16, swZArray, swZArray16, titleName, xArrayLabel, zArrayLabel, dataMax, dataMin, xMin, xMax, zMin, zMax);
         GD.rawDataPointLiveData = LiveDataTypes.AirFuelRatio;
         GD.xStepLiveData = LiveDataTypes.EngineSpeed;
         GD.zStepLiveData = LiveDataTypes.ManifoldPressure;

@@ -117,7 +117,7 @@ public class GridRenderer2D : GridRenderer
 
                 //Do drag movement updates
                 Vector3 temp = drag.transform.position;
-                temp.y = ((float)(heightValues[index] - gridData.minDataPointValueRaw)) / rangeRaw * 20f - 10f;
+                temp.y = (heightValues[index] - gridData.minDataPointValueRaw) / rangeRaw * 20f - 10f;
                 drag.transform.position = temp;
 
                 //Value Text
@@ -317,7 +317,7 @@ public class GridRenderer2D : GridRenderer
         gridMaxX = minX + gridWidth;
 
         //Calculate the length of the graph if the max x values were set
-        float maxPerUnit = (float)(data.maxXStepRaw - data.minXStepRaw) / (float)(Mathf.Abs(rightValue - leftValue));
+        float maxPerUnit = (float)(data.maxXStepRaw - data.minXStepRaw) / Mathf.Abs(rightValue - leftValue);
         maxWidth = gridWidth * maxPerUnit;
 
         //The the smallest value but locale, or the greatest value but locale, depending on inverted or not
@@ -338,12 +338,12 @@ public class GridRenderer2D : GridRenderer
 
             if (i > 0)
             {
-                posX += (float)(xStepArray[i] - xStepArray[0]) / (float)(xStepArray[xStepArray.Length - 1] - xStepArray[0]) * gridWidth;
+                posX += (float)(xStepArray[i] - xStepArray[0]) / (xStepArray[xStepArray.Length - 1] - xStepArray[0]) * gridWidth;
             }
 
             //Y
             //Turn gradient into value between -10 and 10
-            float posY = ((float)(heightValues[i] - data.minDataPointValueRaw)) / ((float)(data.maxDataPointValueRaw - data.minDataPointValueRaw)) * 20 - 10f;
+            float posY = ((float)(heightValues[i] - data.minDataPointValueRaw)) / (data.maxDataPointValueRaw - data.minDataPointValueRaw) * 20 - 10f;
 
             positions[i] = new Vector3(posX, posY, 0);
 
@@ -604,10 +604,10 @@ public class GridRenderer2D : GridRenderer
         d.transform.position = temp;
 
         //Get point
-        Component a = heightDrag[step];
-        temp = a.transform.position;
+        Component point = heightDrag[step];
+        temp = point.transform.position;
         temp.x = d.transform.position.x;
-        a.transform.position = temp;
+        point.transform.position = temp;
 
         //Get text
         TextMesh t = xTextArray[step];
@@ -907,7 +907,7 @@ public class GridRenderer2D : GridRenderer
 
                 //Do drag movement updates
                 Vector3 temp = drag.transform.position;
-                temp.y = ((float)(heightValues[index] - gridData.minDataPointValueRaw)) / rawRange * 20f - 10f;
+                temp.y = (heightValues[index] - gridData.minDataPointValueRaw) / rawRange * 20f - 10f;
                 drag.transform.position = temp;
 
                 //Value Text
@@ -1002,7 +1002,7 @@ public class GridRenderer2D : GridRenderer
             newXStep = Mathf.Clamp(newXStep, gridData.minXStepRaw, gridData.maxXStepRaw);
 
             float minGapf = xRange > 0 ? MinGapConst / (extremeMaxX - extremeMinX) : 1;
-            float percent = xRange > 0 ? ((float)(newXStep - gridData.minXStepRaw)) / xRange : 0;
+            float percent = xRange > 0 ? (newXStep - gridData.minXStepRaw) / xRange : 0;
 
             //Where the x steps decrease from left to right, the upper bound is the left neighbour and the position is mirrored
             bool inverted = xStepArray[0] > xStepArray[xStepArray.Length - 1];
@@ -1010,7 +1010,7 @@ public class GridRenderer2D : GridRenderer
             //Check upper bounds
             if (inverted ? index > 0 : index < xStepArray.Length - 1)
             {
-                float upperValue = xRange > 0 ? ((float)(xStepArray[inverted ? index - 1 : index + 1] - gridData.minXStepRaw)) / xRange : 0;
+                float upperValue = xRange > 0 ? (xStepArray[inverted ? index - 1 : index + 1] - gridData.minXStepRaw) / xRange : 0;
                 if (percent > upperValue - minGapf)
                 {
                     percent = upperValue - minGapf;
@@ -1021,7 +1021,7 @@ public class GridRenderer2D : GridRenderer
             //Check lower bounds
             if (inverted ? index < xStepArray.Length - 1 : index > 0)
             {
-                float lowerValue = xRange > 0 ? ((float)(xStepArray[inverted ? index + 1 : index - 1] - gridData.minXStepRaw)) / xRange : 0;
+                float lowerValue = xRange > 0 ? (xStepArray[inverted ? index + 1 : index - 1] - gridData.minXStepRaw) / xRange : 0;
                 if (percent < lowerValue + minGapf)
                 {
                     percent = lowerValue + minGapf;

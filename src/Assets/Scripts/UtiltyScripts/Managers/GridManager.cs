@@ -178,7 +178,7 @@ public class GridManager : MonoBehaviour
         }
         if(currentGrid == grids[gridIndex]) return;
 
-        bool is2d = IsGrid2D();
+        bool was2d = IsGrid2D();
 
         if(currentRenderer != null)
         {
@@ -189,7 +189,7 @@ public class GridManager : MonoBehaviour
             currentRenderer.ReleaseGridData();
             
             //gridSave
-            if(is2d)
+            if(was2d)
             {
                 gridSaveData[currentIndex] = CameraController.instance.Save2DCamera(currentGrid.gridName);
             }
@@ -204,15 +204,15 @@ public class GridManager : MonoBehaviour
         currentGrid = grids[currentIndex];
         currentView = gridViews[currentIndex];
 
-        if(!is2d) renderer2D.gameObject.SetActive(IsGrid2D());
-        if(is2d) renderer3D.gameObject.SetActive(IsGrid3D());
+        if(!was2d) renderer2D.gameObject.SetActive(IsGrid2D());
+        if(was2d) renderer3D.gameObject.SetActive(IsGrid3D());
 
         if(IsGrid2D())
         {
             currentRenderer = renderer2D;
             
             CameraController.instance.Load2DCamera(gridSaveData[currentIndex]);
-            if(!is2d)
+            if(!was2d)
             {
                 renderer2D.gameObject.SetActive(true);
                 orthoWasOpen = GridUI.UIController.instance.isOpen<GridUI.OrthoViewScreen>();
@@ -224,7 +224,7 @@ public class GridManager : MonoBehaviour
             currentRenderer = renderer3D;
      
             CameraController.instance.Load3DCamera(gridSaveData[currentIndex]);
-            if(is2d && orthoWasOpen && !GridUI.UIController.instance.isOpen<GridUI.OrthoViewScreen>()) GridUI.UIController.instance.SetActive<GridUI.OrthoViewScreen>(true, false);
+            if(was2d && orthoWasOpen && !GridUI.UIController.instance.isOpen<GridUI.OrthoViewScreen>()) GridUI.UIController.instance.SetActive<GridUI.OrthoViewScreen>(true, false);
         }
 
         currentRenderer.LoadGridData(currentGrid, currentView);

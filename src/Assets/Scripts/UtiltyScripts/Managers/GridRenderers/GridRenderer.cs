@@ -158,14 +158,14 @@ public class GridRenderer : MonoBehaviour
 
         if(selected.Count > 0)
         {
-            int array = 0;
+            int selectedIndex = 0;
             for(int ki = 0; ki < heightDrag.Length; ki ++)
             {
-                if(array < selected.Count && ki == selected[array])
+                if(selectedIndex < selected.Count && ki == selected[selectedIndex])
                 {
-                    if(hiSelect == -1 || heightDrag[selected[array]].transform.position.y > heightDrag[selected[hiSelect]].transform.position.y) hiSelect = array;
-                    if(loSelect == -1 || heightDrag[selected[array]].transform.position.y < heightDrag[selected[loSelect]].transform.position.y) loSelect = array; 
-                    array++;
+                    if(hiSelect == -1 || heightDrag[selected[selectedIndex]].transform.position.y > heightDrag[selected[hiSelect]].transform.position.y) hiSelect = selectedIndex;
+                    if(loSelect == -1 || heightDrag[selected[selectedIndex]].transform.position.y < heightDrag[selected[loSelect]].transform.position.y) loSelect = selectedIndex; 
+                    selectedIndex++;
                 }
                 else
                 {
@@ -214,18 +214,18 @@ public class GridRenderer : MonoBehaviour
     {
         hiVert = -1;
         loVert = -1;
-        int doubleCheck;
+        int index;
 
         for(int ki = 0; ki < selected.Count; ki++)
         {
-            doubleCheck = selected[ki];
-            if(!locked[doubleCheck])
+            index = selected[ki];
+            if(!locked[index])
             {
-                heightDrag[doubleCheck].Deselect();
+                heightDrag[index].Deselect();
             }
             else
             {
-                heightDrag[doubleCheck].Lock(true);
+                heightDrag[index].Lock(true);
             }
         }
 
@@ -240,15 +240,15 @@ public class GridRenderer : MonoBehaviour
         go.transform.position = position;
         go.transform.LookAt(lookAt);
 
-        TextMesh z = go.AddComponent<TextMesh>();
-        z.text = text;
-        z.GetComponent<Renderer>().materials = graphLabel.GetComponent<Renderer>().materials;
-        z.font = graphLabel.font;
-        z.characterSize = 0.7f;
-        z.anchor = anchor;
-        z.fontSize = 20;
+        TextMesh textMesh = go.AddComponent<TextMesh>();
+        textMesh.text = text;
+        textMesh.GetComponent<Renderer>().materials = graphLabel.GetComponent<Renderer>().materials;
+        textMesh.font = graphLabel.font;
+        textMesh.characterSize = 0.7f;
+        textMesh.anchor = anchor;
+        textMesh.fontSize = 20;
 
-        return z;
+        return textMesh;
     }
     
     public virtual void LoadGridData(GridData grid, GridView view)
@@ -400,7 +400,7 @@ public class GridRenderer : MonoBehaviour
 
     public void LabelAllPoints(bool labelAll)
     {
-        int xx = 0;
+        int selectedIndex = 0;
         if(labelAll)
         {
             for(int ki = 0; ki < heightDrag.Length; ki++)
@@ -423,9 +423,9 @@ public class GridRenderer : MonoBehaviour
             {
                 for(int ki = 0; ki < heightDrag.Length; ki ++)
                 {
-                    if(xx < selected.Count && selected[xx] == ki)
+                    if(selectedIndex < selected.Count && selected[selectedIndex] == ki)
                     {
-                        xx++; heightDrag[ki].valueText.Show();
+                        selectedIndex++; heightDrag[ki].valueText.Show();
                     }
                     else
                     {
@@ -492,10 +492,10 @@ public class GridRenderer : MonoBehaviour
             int changeVal = heightValues[index - gridData.xStepArrayRaw.Length] - heightValues[index - (2*gridData.xStepArrayRaw.Length)];
             int z = index / gridData.xStepArrayRaw.Length;
             int z2_to_z1_scale = gridData.zStepArrayRaw[z] - gridData.zStepArrayRaw[z-1];
-            int zdivide = z-1;
-            int colswitch = z-2;
+            int prevZ = z-1;
+            int prevPrevZ = z-2;
             
-            float zGap = (float)changeVal / (gridData.zStepArrayRaw[zdivide]-gridData.zStepArrayRaw[colswitch]);
+            float zGap = (float)changeVal / (gridData.zStepArrayRaw[prevZ]-gridData.zStepArrayRaw[prevPrevZ]);
             int addval = (int)(zGap * z2_to_z1_scale);
             value = heightValues[index - gridData.xStepArrayRaw.Length] + addval;
         }
