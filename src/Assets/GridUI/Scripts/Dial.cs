@@ -188,8 +188,8 @@ public class Dial : GridUI.GameWindow
                 maxText.text = string.Format("{0:0.0} {1}", dynamicMinMaxMode ? liveDataStream.dataMax : liveDataStream.max, liveDataStream.streamUnitString);
                 if (alarmEnabled)
                 {
-                    float rawValue = (latestDataItem.liveDataValue - alarmMin) / (alarmMax - alarmMin);
-                    if(rawValue > 1 || rawValue < 0)
+                    float value01 = (latestDataItem.liveDataValue - alarmMin) / (alarmMax - alarmMin);
+                    if(value01 > 1 || value01 < 0)
                     {
                         if (!isInAlarm)
                         {

@@ -281,8 +281,8 @@ public class LogBrowser : GameWindow
                         index++;
                     }
 
-                    VelroTroLiveDataStreamItem itemLower = liveDataStream[i].streamItems[index - 1] as VelroTroLiveDataStreamItem;
-                    VelroTroLiveDataStreamItem itemUpper = liveDataStream[i].streamItems[index] as VelroTroLiveDataStreamItem;
+                    VelroTroLiveDataStreamItem itemLower = liveDataStream[i].streamItems[index - 1];
+                    VelroTroLiveDataStreamItem itemUpper = liveDataStream[i].streamItems[index];
 
                     float quadTime = (previewTime - itemLower.timeFromStartMs) / (itemUpper.timeFromStartMs - itemLower.timeFromStartMs);
                     float value = itemLower.liveDataValue + (quadTime * (itemUpper.liveDataValue - itemLower.liveDataValue));
@@ -316,7 +316,7 @@ public class LogBrowser : GameWindow
             if (stream != null && stream.streamItems.Count > 0)
             {
                 int lastIndex = stream.streamItems.Count - 1;
-                VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex] as VelroTroLiveDataStreamItem;
+                VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex];
                 if (item.timeFromStartMs <= previousTimeStamp[i])
                 {
                     if (!force)
@@ -370,14 +370,14 @@ public class LogBrowser : GameWindow
 
         if(streamID >= 0 && streamID <= augDataManager.dataStreams.Count)
         {
-            VelroTroLiveDataStream stream = augDataManager.dataStreams[streamID] as VelroTroLiveDataStream;
+            VelroTroLiveDataStream stream = augDataManager.dataStreams[streamID];
             liveDataStream[channelIndex] = stream;
             previousTimeStamp[channelIndex] = 0f;
 
             if (stream.streamItems.Count > 0)
             {
                 int lastIndex = stream.streamItems.Count - 1;
-                VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex] as VelroTroLiveDataStreamItem;
+                VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex];
 
                 previousTimeStamp[channelIndex] = stream.streamItems[0].timeFromStartMs;
 
@@ -421,7 +421,7 @@ public class LogBrowser : GameWindow
             {
                 if (stream.streamItems.Count > 0)
                 {
-                    VelroTroLiveDataStreamItem item = stream.streamItems[stream.streamItems.Count - 1] as VelroTroLiveDataStreamItem;
+                    VelroTroLiveDataStreamItem item = stream.streamItems[stream.streamItems.Count - 1];
                     if (item.timeFromStartMs > endTime)
                     {
                         endTime = item.timeFromStartMs;

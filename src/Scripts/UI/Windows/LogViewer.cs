@@ -118,7 +118,7 @@ public class LogViewer : MonoBehaviour
             if (stream != null && stream.streamItems.Count > 0)
             {
                 int lastIndex = stream.streamItems.Count - 1;
-                VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex] as VelroTroLiveDataStreamItem;
+                VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex];
                 if (item.timeFromStartMs <= previousTimeStamp[i])
                 {
                     if (!force)
@@ -162,7 +162,7 @@ public class LogViewer : MonoBehaviour
 
         if (streamID > 0 && streamID <= augDataManager.dataStreams.Count)
         {
-            VelroTroLiveDataStream stream = augDataManager.dataStreams[streamID - 1] as VelroTroLiveDataStream;
+            VelroTroLiveDataStream stream = augDataManager.dataStreams[streamID - 1];
             liveDataStream[channelIndex] = stream;
             previousTimeStamp[channelIndex] = 0f;
 
@@ -209,13 +209,13 @@ public class LogViewer : MonoBehaviour
             {
                 if (stream.streamItems.Count > 0)
                 {
-                    VelroTroLiveDataStreamItem item = stream.streamItems[stream.streamItems.Count - 1] as VelroTroLiveDataStreamItem;
+                    VelroTroLiveDataStreamItem item = stream.streamItems[stream.streamItems.Count - 1];
                     if (item.timeFromStartMs > max)
                     {
                         max = item.timeFromStartMs;
                     }
 
-                    item = stream.streamItems[0] as VelroTroLiveDataStreamItem;
+                    item = stream.streamItems[0];
                     if(item.timeFromStartMs < min)
                     {
                         min = item.timeFromStartMs;
@@ -243,8 +243,8 @@ public class LogViewer : MonoBehaviour
                         }
                         else
                         {
-                            VelroTroLiveDataStreamItem itemLower = stream.streamItems[j - 1] as VelroTroLiveDataStreamItem;
-                            VelroTroLiveDataStreamItem itemUpper = stream.streamItems[j] as VelroTroLiveDataStreamItem;
+                            VelroTroLiveDataStreamItem itemLower = stream.streamItems[j - 1];
+                            VelroTroLiveDataStreamItem itemUpper = stream.streamItems[j];
 
                             float quadTime = (logScreen.currentTime - itemLower.timeFromStartMs) / (itemUpper.timeFromStartMs - itemLower.timeFromStartMs);
                             streamCurrentText[i].text = string.Format("{0:0.0}", Mathf.Lerp(itemLower.liveDataValue, itemUpper.liveDataValue, quadTime));

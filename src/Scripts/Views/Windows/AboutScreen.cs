@@ -98,11 +98,11 @@ namespace GridUI
 
                 ushort crcValue = VelroTroInteropServices.CalculateLRC(rawdata);
 
-                ConfigurationDataLayout_005 temp = (ConfigurationDataLayout_005)VelroTroInteropServices.BytesToStruct(VelroTroManager.instance.velroTroInterface.eeprom, typeof(ConfigurationDataLayout_005));
+                ConfigurationDataLayout_005 storedConfig = (ConfigurationDataLayout_005)VelroTroInteropServices.BytesToStruct(VelroTroManager.instance.velroTroInterface.eeprom, typeof(ConfigurationDataLayout_005));
 
 
                 builder.AppendLine(string.Format("EEPROM Calc CRC: {0}", crcValue));
-                builder.AppendLine(string.Format("EEPROM Stored CRC: {0}", temp.commandHeader.packetHeader.crcHeader.crc16));
+                builder.AppendLine(string.Format("EEPROM Stored CRC: {0}", storedConfig.commandHeader.packetHeader.crcHeader.crc16));
 
             }
             catch

@@ -29,10 +29,10 @@ namespace GridUI
 
             for (int i = 0; i < 23; i++)
             {
-                FaultSummaryElement tempObject = _prefabManager.Get<FaultSummaryElement>();
-                tempObject.transform.SetParent(variableParent, false);
-                tempObject.SetName("ECU not connected.");
-                elements.Add(tempObject);
+                FaultSummaryElement element = _prefabManager.Get<FaultSummaryElement>();
+                element.transform.SetParent(variableParent, false);
+                element.SetName("ECU not connected.");
+                elements.Add(element);
             }
 
             Glue.onSetFaultSummaryElements += SetFaultSummaryElements;
@@ -68,17 +68,17 @@ namespace GridUI
             {
                 flags = VelroTroManager.instance.velroTroLiveDataManager.GetDataItemFromLiveDataType(LiveDataTypes.ErrorFlags).rawValue;
 
-                for (int mask = 0; mask < 32; mask++)
+                for (int bit = 0; bit < 32; bit++)
                 {
-                    if ((flags & (1 << mask)) != 0)
+                    if ((flags & (1 << bit)) != 0)
                     {
-                        elements[mask].SetValue("TRUE");
-                        elements[mask].SetColor(okColor);
+                        elements[bit].SetValue("TRUE");
+                        elements[bit].SetColor(okColor);
                     }
                     else
                     {
-                        elements[mask].SetValue("FALSE");
-                        elements[mask].SetColor(errorColor);
+                        elements[bit].SetValue("FALSE");
+                        elements[bit].SetColor(errorColor);
                     }
                 }
             }

@@ -116,27 +116,27 @@ namespace GridUI
         {
             if (dragging)
             {
-                Vector2 delta;
+                Vector2 localPoint;
                 //translate inputPos to parentSpace
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(UIController.instance.windowParent, eventData.position, null, out delta);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(UIController.instance.windowParent, eventData.position, null, out localPoint);
 
                 //offset it so they aren't at the same place
-                rectTransform.anchoredPosition = delta - offset;
+                rectTransform.anchoredPosition = localPoint - offset;
 
                 KeepOnScreen();
             }
 
             else if (resizing)
             {
-                RectTransform inverseParent = UIController.instance.windowParent;
+                RectTransform windowParent = UIController.instance.windowParent;
 
-                Vector2 delta;
+                Vector2 localPoint;
                 //translate inputPos to the window's local space
-                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, null, out delta);
+                RectTransformUtility.ScreenPointToLocalPointInRectangle(rectTransform, eventData.position, null, out localPoint);
 
                 //offset it so they aren't at the same place
-                float sizeDeltaX = Mathf.Clamp(delta.x - offset.x, minWidth, inverseParent.rect.width - rectTransform.localPosition.x);
-                float sizeDeltaY = Mathf.Clamp(-delta.y - offset.y, minHeight, inverseParent.rect.height + rectTransform.localPosition.y);
+                float sizeDeltaX = Mathf.Clamp(localPoint.x - offset.x, minWidth, windowParent.rect.width - rectTransform.localPosition.x);
+                float sizeDeltaY = Mathf.Clamp(-localPoint.y - offset.y, minHeight, windowParent.rect.height + rectTransform.localPosition.y);
 
                 rectTransform.sizeDelta = new Vector2(sizeDeltaX, sizeDeltaY);
 

@@ -47,10 +47,10 @@ namespace GridUI
 
 		void OnDataSubmitted(string str)
 		{
-			Action<string> temp = callback;
+			Action<string> submitCallback = callback;
 			callback = null;
 		
-			if (temp != null) temp(str);
+			if (submitCallback != null) submitCallback(str);
 
 			OnClose();
 		}

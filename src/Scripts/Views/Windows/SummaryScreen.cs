@@ -102,9 +102,9 @@ namespace GridUI
 
             int index = 0;
 
-            if (bool.TryParse(split[index++], out var min))
+            if (bool.TryParse(split[index++], out var isDynamic))
             {
-                dynamicMinMaxMode = min;
+                dynamicMinMaxMode = isDynamic;
             }
 
             dynamicMinMaxToggle.isOn = dynamicMinMaxMode;

@@ -28,7 +28,7 @@ public class BoolElement : OptionsElement
     {
         if (onValueChanged != null)
         {
-            if ((ushort)(isOn?1:0) == value)
+            if ((isOn?1:0) == value)
             {
                 background.color = Color.white;
             }
