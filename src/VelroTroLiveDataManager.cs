@@ -221,7 +221,7 @@ public class VelroTroLiveDataManager
 					break;
 
 				case LiveDataTypes.AirTemperature:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.AirTemperatureRawToHuman(liveDataPacket.sensor_values[1]), liveDataPacket.sensor_values[1], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.AirTemperatureRawToHuman(liveDataPacket.sensor_values[(int)SensorDataId.INTAKE_AIR_TEMP]), liveDataPacket.sensor_values[(int)SensorDataId.INTAKE_AIR_TEMP], timestamp));
 					break;
 
 				case LiveDataTypes.ChargeTemperature:
@@ -229,19 +229,19 @@ public class VelroTroLiveDataManager
 					break;
 
 				case LiveDataTypes.ThrottlePosition:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem(liveDataPacket.sensor_values[2] / 10f, liveDataPacket.analogue_values[2], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(liveDataPacket.sensor_values[(int)SensorDataId.TPS1] / 10f, liveDataPacket.analogue_values[2], timestamp));
 					break;
 
 				case LiveDataTypes.ManifoldPressure:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem(liveDataPacket.sensor_values[3], liveDataPacket.sensor_values[3], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(liveDataPacket.sensor_values[(int)SensorDataId.MAP], liveDataPacket.sensor_values[(int)SensorDataId.MAP], timestamp));
 					break;
 
 				case LiveDataTypes.FuelMapLoad:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem((int)liveDataPacket.sensor_values[3], (int)liveDataPacket.sensor_values[3], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(liveDataPacket.sensor_values[(int)SensorDataId.MAP], liveDataPacket.sensor_values[(int)SensorDataId.MAP], timestamp));
 					break;
 
 				case LiveDataTypes.CoolantTemperature:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.CoolantTemperatureRawToHuman(liveDataPacket.sensor_values[4]), liveDataPacket.sensor_values[4], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.CoolantTemperatureRawToHuman(liveDataPacket.sensor_values[(int)SensorDataId.COOLANT_TEMP]), liveDataPacket.sensor_values[(int)SensorDataId.COOLANT_TEMP], timestamp));
 					break;
 
 				case LiveDataTypes.AirFuelRatio:
@@ -274,13 +274,13 @@ public class VelroTroLiveDataManager
 
 				case LiveDataTypes.Runtime:
 					//(16bit * 256) + 16bit where 16bit systick runs at 87hz
-					int convertedRunTime = (int)(liveDataPacket.runtime87hz / 87);
+					int convertedRunTime = liveDataPacket.runtime87hz / 87;
 					stream.streamItems.Add(new VelroTroLiveDataStreamItem(convertedRunTime, convertedRunTime, timestamp));
 					break;
 
 				case LiveDataTypes.Runtimeraw:
 					//(16bit * 256) + 16bit where 16bit systick runs at 87hz
-					int convertedRunTime87hz = (int)(liveDataPacket.runtime87hz);
+					int convertedRunTime87hz = liveDataPacket.runtime87hz;
 					stream.streamItems.Add(new VelroTroLiveDataStreamItem(convertedRunTime87hz, convertedRunTime87hz, timestamp));
 					break;
 
@@ -329,19 +329,19 @@ public class VelroTroLiveDataManager
 					break;
 
 				case LiveDataTypes.ADCAirTempSensor:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)VelroTroRawValueConverter_001.SensorResistanceRawToHuman(liveDataPacket.analogue_values[1]), liveDataPacket.analogue_values[1], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.SensorResistanceRawToHuman(liveDataPacket.analogue_values[1]), liveDataPacket.analogue_values[1], timestamp));
 					break;
 
 				case LiveDataTypes.ADCCoolantSensor:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)VelroTroRawValueConverter_001.SensorResistanceRawToHuman(liveDataPacket.analogue_values[4]), liveDataPacket.analogue_values[4], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.SensorResistanceRawToHuman(liveDataPacket.analogue_values[4]), liveDataPacket.analogue_values[4], timestamp));
 					break;
 
 				case LiveDataTypes.ADCBatteryVoltage:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)VelroTroRawValueConverter_001.ADCVoltageRawToHuman(liveDataPacket.analogue_values[0]), liveDataPacket.analogue_values[0], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.ADCVoltageRawToHuman(liveDataPacket.analogue_values[0]), liveDataPacket.analogue_values[0], timestamp));
 					break;
 
 				case LiveDataTypes.ADCMAPSensor:
-					stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)VelroTroRawValueConverter_001.ADCVoltageRawToHuman(liveDataPacket.analogue_values[3]), liveDataPacket.analogue_values[3], timestamp));
+					stream.streamItems.Add(new VelroTroLiveDataStreamItem(VelroTroRawValueConverter_001.ADCVoltageRawToHuman(liveDataPacket.analogue_values[3]), liveDataPacket.analogue_values[3], timestamp));
 					break;
 
 				case LiveDataTypes.ADCEGT:
@@ -476,11 +476,11 @@ public class VelroTroLiveDataManager
 				switch (stream.id)
 				{
 					case LiveDataTypes.DynoControlInput:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["CI"].AsFloat, (int)dynoData["CI"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["CI"].AsFloat, dynoData["CI"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.DynoAccel:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["EAR"].AsFloat, (int)dynoData["EAR"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["EAR"].AsFloat, dynoData["EAR"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.FlywheelTorque:
@@ -500,24 +500,24 @@ public class VelroTroLiveDataManager
 						break;
 
 					case LiveDataTypes.DynoRollerAccelTorque:
-						float edmx_accel_torque = ((float)dynoData["ETA"].AsFloat) * 0.737562f;
+						float edmx_accel_torque = dynoData["ETA"].AsFloat * 0.737562f;
 						stream.streamItems.Add(new VelroTroLiveDataStreamItem(edmx_accel_torque, (int)edmx_accel_torque, timestamp));
 						break;
 
 					case LiveDataTypes.DynoRollerSpeed:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["ES"].AsFloat, (int)dynoData["ES"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["ES"].AsFloat, dynoData["ES"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.DynoRollerLoad:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["EL"].AsFloat, (int)dynoData["EL"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["EL"].AsFloat, dynoData["EL"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.DynoRollerDemand:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["ED"].AsFloat, (int)dynoData["ED"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["ED"].AsFloat, dynoData["ED"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.DynoBrakeCurrent:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["EC"].AsFloat, (int)dynoData["EC"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["EC"].AsFloat, dynoData["EC"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.DynoRollerEngineSpeedRatio:
@@ -539,35 +539,33 @@ public class VelroTroLiveDataManager
 						break;
 
 					case LiveDataTypes.DynoRollerTorque:
-						float edmx_torque = ((float)dynoData["ETS"].AsFloat) * 0.737562f;
+						float edmx_torque = dynoData["ETS"].AsFloat * 0.737562f;
 						stream.streamItems.Add(new VelroTroLiveDataStreamItem(edmx_torque, (int)edmx_torque, timestamp));
 						break;
 
 					case LiveDataTypes.DynoRollerTorqueAveraged:
 						decimal averagedItemDecimal = Math.Round((decimal)GetAveragedLatestDataItemFromLiveDataType(LiveDataTypes.DynoRollerTorque, GridFlags.config.averagingSamples), 0);
-						float averagedItemFloat = (float)averagedItemDecimal;
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem(averagedItemFloat, (int)averagedItemDecimal, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)averagedItemDecimal, (int)averagedItemDecimal, timestamp));
 						break;
 
 					case LiveDataTypes.DynoRollerPower:
-						float rollerSpeed = (float)dynoData["ES"].AsFloat;
-						float rollerTorque = ((float)dynoData["ETS"].AsFloat) * 0.737562f;
+						float rollerSpeed = dynoData["ES"].AsFloat;
+						float rollerTorque = dynoData["ETS"].AsFloat * 0.737562f;
 						float power_in_hp = ((rollerSpeed * rollerTorque) / 5252.0f);
 						stream.streamItems.Add(new VelroTroLiveDataStreamItem(power_in_hp, (int)power_in_hp, timestamp));
 						break;
 							
 					case LiveDataTypes.DynoRollerPowerAveraged:
 						decimal averagedItemDecimalPower = Math.Round((decimal)GetAveragedLatestDataItemFromLiveDataType(LiveDataTypes.DynoRollerPower, GridFlags.config.averagingSamples), 0);
-						float averagedItemFloatPower = (float)averagedItemDecimalPower;
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem(averagedItemFloatPower, (int)averagedItemDecimalPower, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)averagedItemDecimalPower, (int)averagedItemDecimalPower, timestamp));
 						break;
 
 					case LiveDataTypes.DynoControlOutput:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["CO"].AsFloat, (int)dynoData["CO"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["CO"].AsFloat, dynoData["CO"].AsInt, timestamp));
 						break;
 
 					case LiveDataTypes.DynoTime:
-						stream.streamItems.Add(new VelroTroLiveDataStreamItem((float)dynoData["Time"].AsFloat, (int)dynoData["Time"].AsInt, timestamp));
+						stream.streamItems.Add(new VelroTroLiveDataStreamItem(dynoData["Time"].AsFloat, dynoData["Time"].AsInt, timestamp));
 						break;
 
 				}
