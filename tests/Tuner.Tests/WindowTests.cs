@@ -277,7 +277,7 @@ public class WindowTests
             Assert.Equal("2000.0", Text("LogBrowser/streamMaxText0"));
             Assert.Equal("30.0", Text("LogBrowser/streamCurrentText3"));
             Assert.Equal("", Text("LogBrowser/streamCurrentText1"));
-            Assert.Equal(string.Format("{0:0.0}", speed[1].timeFromStartMs), Text("LogBrowser/endTimeText"));
+            Assert.Equal(string.Format("{0:0.0}", speed[1].timeFromStart), Text("LogBrowser/endTimeText"));
             tuner.Do("toggle LogBrowser/dynamicMinMaxToggle off");
             Assert.Equal("0.0", Text("LogBrowser/streamMinText0"));
             Assert.Equal("5000.0", Text("LogBrowser/streamMaxText0"));
@@ -289,8 +289,8 @@ public class WindowTests
             Input.PressMouse(0);
             tuner.Frames(1);
             Assert.True(Commands.Find("LogBrowser/previewLine").activeSelf);
-            float previewTime = speed[1].timeFromStartMs + (1 - 46f / 92f) * -(92 * 0.003f);
-            float t = (previewTime - speed[0].timeFromStartMs) / (speed[1].timeFromStartMs - speed[0].timeFromStartMs);
+            float previewTime = speed[1].timeFromStart + (1 - 46f / 92f) * -(92 * 0.003f);
+            float t = (previewTime - speed[0].timeFromStart) / (speed[1].timeFromStart - speed[0].timeFromStart);
             Assert.Equal(string.Format("{0:0.0}", 1000 + t * 1000), Text("LogBrowser/streamSelectedText0"));
             Assert.Equal(string.Format("{0:0.0}", 10 + t * 20), Text("LogBrowser/streamSelectedText3"));
             Assert.Equal(0.6f, Colour("LogBrowser/logFrame").a);

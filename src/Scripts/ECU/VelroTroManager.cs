@@ -55,12 +55,12 @@ public class VelroTroLiveDataStreamItem
 {
 	public float					liveDataValue;
 	public int						rawValue;
-	public float					timeFromStartMs;
-	public VelroTroLiveDataStreamItem(float _liveDataValue, int _rawValue, float _timeFromStartMs)
+	public float					timeFromStart;
+	public VelroTroLiveDataStreamItem(float _liveDataValue, int _rawValue, float _timeFromStart)
 	{
 		liveDataValue = _liveDataValue;
 		rawValue = _rawValue;
-		timeFromStartMs = _timeFromStartMs;
+		timeFromStart = _timeFromStart;
 	}
 }
 

@@ -233,7 +233,7 @@ public class Dial : GridUI.GameWindow
                 maxText.text = string.Format("{0:0.0} {1}", liveDataStream.dataMax, liveDataStream.streamUnitString);
             }
             int index = liveDataStream.streamItems.Count - 1;
-            float time = liveDataStream.streamItems[index].timeFromStartMs;
+            float time = liveDataStream.streamItems[index].timeFromStart;
             GridManager.RenderLine(liveDataStream, streamLine, time - msInWidth, time, width, height, padding, dynamicMinMaxMode);
         }
     }

@@ -265,7 +265,7 @@ public class LogBrowser : GameWindow
                 for (int i = 0; i < liveDataStream.Length; i++)
                 {
                     VelroTroLiveDataStream ds = liveDataStream[i];
-                    if(ds == null || ds.streamItems.Count < 2 || previewTime < ds.streamItems[0].timeFromStartMs || previewTime > ds.streamItems[ds.streamItems.Count - 1].timeFromStartMs)
+                    if(ds == null || ds.streamItems.Count < 2 || previewTime < ds.streamItems[0].timeFromStart || previewTime > ds.streamItems[ds.streamItems.Count - 1].timeFromStart)
                     {
                         streamSelectedText[i].text = string.Empty;
                         continue;
@@ -274,7 +274,7 @@ public class LogBrowser : GameWindow
                     int index = 1;
                     for (int j = 1; j < liveDataStream[i].streamItems.Count; j++)
                     {
-                        if (liveDataStream[i].streamItems[j].timeFromStartMs >= previewTime)
+                        if (liveDataStream[i].streamItems[j].timeFromStart >= previewTime)
                         {
                             break;
                         }
@@ -284,7 +284,7 @@ public class LogBrowser : GameWindow
                     VelroTroLiveDataStreamItem itemLower = liveDataStream[i].streamItems[index - 1];
                     VelroTroLiveDataStreamItem itemUpper = liveDataStream[i].streamItems[index];
 
-                    float quadTime = (previewTime - itemLower.timeFromStartMs) / (itemUpper.timeFromStartMs - itemLower.timeFromStartMs);
+                    float quadTime = (previewTime - itemLower.timeFromStart) / (itemUpper.timeFromStart - itemLower.timeFromStart);
                     float value = itemLower.liveDataValue + (quadTime * (itemUpper.liveDataValue - itemLower.liveDataValue));
 
                     streamSelectedText[i].text = string.Format("{0:0.0}", value);
@@ -317,7 +317,7 @@ public class LogBrowser : GameWindow
             {
                 int lastIndex = stream.streamItems.Count - 1;
                 VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex];
-                if (item.timeFromStartMs <= previousTimeStamp[i])
+                if (item.timeFromStart <= previousTimeStamp[i])
                 {
                     if (!force)
                     {
@@ -326,7 +326,7 @@ public class LogBrowser : GameWindow
                 }
                 else
                 {
-                    previousTimeStamp[i] = item.timeFromStartMs;
+                    previousTimeStamp[i] = item.timeFromStart;
                 }
 
                 GridManager.RenderLine(stream, streamLines[i], endTime - msInWidth, endTime, width, height, padding, dynamicMinMaxMode);
@@ -379,7 +379,7 @@ public class LogBrowser : GameWindow
                 int lastIndex = stream.streamItems.Count - 1;
                 VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex];
 
-                previousTimeStamp[channelIndex] = stream.streamItems[0].timeFromStartMs;
+                previousTimeStamp[channelIndex] = stream.streamItems[0].timeFromStart;
 
                 if (dynamicMinMaxMode)
                 {
@@ -422,9 +422,9 @@ public class LogBrowser : GameWindow
                 if (stream.streamItems.Count > 0)
                 {
                     VelroTroLiveDataStreamItem item = stream.streamItems[stream.streamItems.Count - 1];
-                    if (item.timeFromStartMs > endTime)
+                    if (item.timeFromStart > endTime)
                     {
-                        endTime = item.timeFromStartMs;
+                        endTime = item.timeFromStart;
                     }
                 }
             }

@@ -119,7 +119,7 @@ public class LogViewer : MonoBehaviour
             {
                 int lastIndex = stream.streamItems.Count - 1;
                 VelroTroLiveDataStreamItem item = stream.streamItems[lastIndex];
-                if (item.timeFromStartMs <= previousTimeStamp[i])
+                if (item.timeFromStart <= previousTimeStamp[i])
                 {
                     if (!force)
                     {
@@ -128,7 +128,7 @@ public class LogViewer : MonoBehaviour
                 }
                 else
                 {
-                    previousTimeStamp[i] = item.timeFromStartMs;
+                    previousTimeStamp[i] = item.timeFromStart;
                 }
 
                 GridManager.RenderLine(stream, streamLines[i], logScreen.currentTime - halfMsInWidth, logScreen.currentTime + halfMsInWidth, width, height, padding, logScreen.dynamicMinMaxMode);
@@ -168,7 +168,7 @@ public class LogViewer : MonoBehaviour
 
             if (stream.streamItems.Count > 0)
             {
-                previousTimeStamp[channelIndex] = stream.streamItems[0].timeFromStartMs;
+                previousTimeStamp[channelIndex] = stream.streamItems[0].timeFromStart;
 
                 if (logScreen.dynamicMinMaxMode)
                 {
@@ -210,15 +210,15 @@ public class LogViewer : MonoBehaviour
                 if (stream.streamItems.Count > 0)
                 {
                     VelroTroLiveDataStreamItem item = stream.streamItems[stream.streamItems.Count - 1];
-                    if (item.timeFromStartMs > max)
+                    if (item.timeFromStart > max)
                     {
-                        max = item.timeFromStartMs;
+                        max = item.timeFromStart;
                     }
 
                     item = stream.streamItems[0];
-                    if(item.timeFromStartMs < min)
+                    if(item.timeFromStart < min)
                     {
-                        min = item.timeFromStartMs;
+                        min = item.timeFromStart;
                     }
                 }
             }
@@ -234,7 +234,7 @@ public class LogViewer : MonoBehaviour
             {
                 for (int j = 0; j < stream.streamItems.Count; j++)
                 {
-                    if (stream.streamItems[j].timeFromStartMs > logScreen.currentTime)
+                    if (stream.streamItems[j].timeFromStart > logScreen.currentTime)
                     {
                         if (j == 0)
                         {
@@ -246,7 +246,7 @@ public class LogViewer : MonoBehaviour
                             VelroTroLiveDataStreamItem itemLower = stream.streamItems[j - 1];
                             VelroTroLiveDataStreamItem itemUpper = stream.streamItems[j];
 
-                            float quadTime = (logScreen.currentTime - itemLower.timeFromStartMs) / (itemUpper.timeFromStartMs - itemLower.timeFromStartMs);
+                            float quadTime = (logScreen.currentTime - itemLower.timeFromStart) / (itemUpper.timeFromStart - itemLower.timeFromStart);
                             streamCurrentText[i].text = string.Format("{0:0.0}", Mathf.Lerp(itemLower.liveDataValue, itemUpper.liveDataValue, quadTime));
                             break;
                         }

@@ -357,20 +357,20 @@ public class GridManager : MonoBehaviour
 		while (curTime >= startTime && --i >= 0)
 		{
 			VelroTroLiveDataStreamItem curItem = lds.streamItems[i];
-			curTime = curItem.timeFromStartMs;
+			curTime = curItem.timeFromStart;
 			
 			if (curTime > endTime)
 				continue;
 			
-			float newX = (curItem.timeFromStartMs - startTime) / timeWindow;
+			float newX = (curItem.timeFromStart - startTime) / timeWindow;
             float newY = Mathf.Clamp((curItem.liveDataValue - max) / divValue, -1, 0);
 
 			if (curTime < startTime && i < lds.streamItems.Count - 1) 
 			{
 				VelroTroLiveDataStreamItem nextItem = lds.streamItems[i+1];
-				float nextX = (nextItem.timeFromStartMs - startTime) / timeWindow;
+				float nextX = (nextItem.timeFromStart - startTime) / timeWindow;
             	float nextY = Mathf.Clamp((nextItem.liveDataValue - max) / divValue, -1, 0);
-				float t = (startTime - nextItem.timeFromStartMs) / (curItem.timeFromStartMs - nextItem.timeFromStartMs);
+				float t = (startTime - nextItem.timeFromStart) / (curItem.timeFromStart - nextItem.timeFromStart);
 				newX = nextX + t * (newX - nextX);
 				newY = nextY + t * (newY - nextY);
 			}
